@@ -22,11 +22,11 @@ public class AdSceneController : MonoBehaviour {
 	/// <param name="onComplete">On complete.</param>
 	public static bool showIfNeeded(Action onComplete = null){
 		// Zero is excluded because 0 % 9 is also 0; ads fall on plays 9, 18, 27 and so on.
-		if (playCountOnThisSession == 0) {
+		if (GameController.playCountOnThisSession == 0) {
 			return false;
 		}
 
-		if (playCountOnThisSession % 9 != 0) {
+		if (GameController.playCountOnThisSession % 9 != 0) {
 			return false;
 		}
 

@@ -204,9 +204,13 @@ public class GameMissSceneController : MonoBehaviour {
 		// Completing all tweens first stops the endless retry pulse and the other sequences before
 		// the scene is replaced.
 		DOTween.CompleteAll ();
-		TransitionSceneController.loadAndClose (() => {
+		System.Action reload = () => TransitionSceneController.loadAndClose (() => {
 			SceneManager.LoadScene ("game");
 		});
+		// Every ninth play shows an interstitial first, and the retry goes on when it closes.
+		if (!AdSceneController.showIfNeeded (reload)) {
+			reload ();
+		}
 	}
 
 	public void onBackToTitleButtonTap(){

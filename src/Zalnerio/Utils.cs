@@ -105,6 +105,11 @@ namespace Zalnerio {
 			});
 		}
 
+		// createTimeString に渡すフォントサイズ
+		public static class Format {
+			public const int GAME = 64;
+		}
+
 		/// <summary>
 		/// Hours are dropped: only the Minutes component is used.
 		/// </summary>

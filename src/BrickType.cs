@@ -1,0 +1,6 @@
+public enum BrickType {
+	NORMAL,
+	REAR_JUMP,
+	FRONT_JUMP,
+	GOAL
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// The step particle of a brick; only its GameObject is switched on and off.
+/// </summary>
+public class SpriteSheetPlayer : MonoBehaviour {
+}

@@ -1,0 +1,169 @@
+// Stand-in for Unity's drawing and sound objects: no renderer and no sound device here, so they hold state only.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	public sealed class Camera : Behaviour {
+		[SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
+		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
+	}
+
+	public static class RenderSettings {
+		public static Color fogColor { get; set; } = Color.gray;
+	}
+
+	// Shader properties by name; "_Color" starts white, unset colours and floats read as zero, texture scales as one.
+	public class Material : Object {
+		readonly Dictionary<string, Color> colors = new Dictionary<string, Color> { { "_Color", Color.white } };
+		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+		readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
+
+		public Material() { name = "Material"; }
+		public Material(Material source) {
+			name = source.name;
+			colors = new Dictionary<string, Color>(source.colors);
+			floats = new Dictionary<string, float>(source.floats);
+			textures = new Dictionary<string, Texture>(source.textures);
+			scales = new Dictionary<string, Vector2>(source.scales);
+		}
+		internal override Object CloneObject() { return new Material(this); }
+
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+		public void SetColor(string name, Color value) { colors[name] = value; }
+		public Color GetColor(string name) { return colors.TryGetValue(name, out var v) ? v : default(Color); }
+		public void SetFloat(string name, float value) { floats[name] = value; }
+		public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0; }
+		public void SetTexture(string name, Texture value) { textures[name] = value; }
+		public Texture GetTexture(string name) { return textures.TryGetValue(name, out var v) ? v : null; }
+		public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
+		public Vector2 GetTextureScale(string name) { return scales.TryGetValue(name, out var v) ? v : Vector2.one; }
+	}
+
+	public class Renderer : Component {
+		[SerializeField] bool m_Enabled = true;
+		[SerializeField] Material m_Material;
+		[NonSerialized] bool instanced;
+		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		public Material sharedMaterial { get { return m_Material; } set { m_Material = value; instanced = false; } }
+		// As in Unity, the first use of material gives this renderer its own copy of the shared one.
+		public Material material {
+			get {
+				if (!instanced) {
+					m_Material = m_Material != null ? new Material(m_Material) : new Material();
+					instanced = true;
+				}
+				return m_Material;
+			}
+			set { m_Material = value; instanced = value != null; }
+		}
+	}
+
+	public sealed class MeshRenderer : Renderer {}
+
+	public sealed class SpriteRenderer : Renderer {
+		[SerializeField] Sprite m_Sprite;
+		[SerializeField] Color m_Color = Color.white;
+		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+		public Color color { get { return m_Color; } set { m_Color = value; } }
+	}
+
+	public class Texture : Object {
+		internal int w, h;
+		public virtual int width { get { return w; } set { w = value; } }
+		public virtual int height { get { return h; } set { h = value; } }
+	}
+
+	public class Texture2D : Texture {
+		public Texture2D(int width, int height) { w = width; h = height; name = ""; }
+
+		// Reads the size from a PNG's header; other data gives Unity's 8x8 "bad image" texture and false.
+		public bool LoadImage(byte[] data) {
+			byte[] sig = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+			bool png = data != null && data.Length >= 24 && data.AsSpan(0, 8).SequenceEqual(sig) && data[12] == 'I' && data[13] == 'H' && data[14] == 'D' && data[15] == 'R';
+			if (!png) { w = h = 8; return false; }
+			w = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+			h = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+			return true;
+		}
+	}
+
+	public sealed class Sprite : Object {
+		Sprite() {}
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public Vector2 pivot { get; private set; }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
+			return new Sprite { texture = texture, rect = rect, pivot = pivot, name = "" };
+		}
+	}
+
+	public sealed class ParticleSystem : Component {
+		[NonSerialized] bool playing;
+		public bool isPlaying { get { return playing; } }
+		public void Play(bool withChildren = true) { playing = true; }
+		public void Stop(bool withChildren = true) { playing = false; }
+	}
+
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+	public sealed class Font : Object {
+		// Glyphs asked for, by size and style (there is no glyph atlas to fill).
+		readonly HashSet<(char, int, FontStyle)> requested = new HashSet<(char, int, FontStyle)>();
+		public Font() { name = "Font"; }
+		public Font(string name) { this.name = name; }
+		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) {
+			foreach (var c in characters) requested.Add((c, size, style));
+		}
+	}
+
+	public sealed class AudioClip : Object {
+		AudioClip() {}
+		public float length { get; private set; }
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
+			return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
+		}
+	}
+
+	public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+
+	// No sound device: time runs by the frames' unscaled time while playing and not paused, on an active object.
+	// Without a clip (or one of no length) it plays on without end.
+	public sealed class AudioSource : Behaviour {
+		static readonly List<AudioSource> all = new List<AudioSource>();
+		[SerializeField] AudioClip m_Clip;
+		[SerializeField] float m_Pitch = 1;
+		[SerializeField] float m_Volume = 1;
+		[SerializeField] bool m_Loop;
+		[NonSerialized] bool playing, paused;
+		[NonSerialized] float position;
+
+		public AudioSource() { all.Add(this); }
+
+		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
+		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
+		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
+		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
+		public bool isPlaying { get { return playing && !paused; } }
+		public float time { get { return position; } set { position = Math.Max(0, value); } }
+
+		public void Play() { position = 0; playing = true; paused = false; }
+		public void Stop() { playing = false; paused = false; position = 0; }
+		public void Pause() { paused = true; }
+		public void UnPause() { paused = false; }
+		public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Array.Clear(samples, 0, samples.Length); }
+
+		internal static void Tick(float dt) {
+			all.RemoveAll(a => a.destroyed || a.go is not null && a.go.destroyed);
+			foreach (var a in all) {
+				if (!a.playing || a.paused || a.go == null || !a.enabled || a.go.isPrefab || !a.go.activeInHierarchy) continue;
+				a.position += dt;
+				float length = a.m_Clip != null ? a.m_Clip.length : 0;
+				if (length <= 0 || a.position < length) continue;
+				if (a.m_Loop) a.position %= length; else a.Stop();
+			}
+		}
+	}
+}
