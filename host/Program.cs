@@ -95,8 +95,9 @@ public static class Program {
 		button.onClick.Invoke();
 	}
 
+	// The top-most scene first, as the player sees and taps it.
 	static T find<T>(string name) where T : Component {
-		for (int i = 0; i < SceneManager.sceneCount; i++) {
+		for (int i = SceneManager.sceneCount - 1; i >= 0; i--) {
 			var found = SceneManager.GetSceneAt(i).GetRootGameObjects()
 				.SelectMany(root => root.GetComponentsInChildren<T>())
 				.FirstOrDefault(c => c.name == name);

@@ -38,6 +38,7 @@ public static class Scenes {
 		scene("ad", () => add<AdSceneController>("AdSceneController"));
 		scene("rateApp", () => {
 			var controller = add<RateAppSceneController>("RateAppSceneController");
+			wire(controller);
 			controller.stars = new Image[5];
 			for (int i = 0; i < controller.stars.Length; i++) {
 				controller.stars[i] = add<Image>("star" + i, controller.window.transform);

@@ -18,10 +18,10 @@ namespace Game.Tests {
 		}
 
 		// A save file as the game writes it, with these stages opened and the first ones cleared.
-		static void saveStages(HostPlayer player, int opened, int cleared) {
+		static void saveStages(HostPlayer player, int opened, int cleared, int lastRetryCount = 0) {
 			var db = new DataBase();
 			for (int id = 1; id <= opened; id++) {
-				db.stages.Add(new StageModel { stageId = id, isOpened = true, isCleared = id <= cleared, progress = id <= cleared ? 1 : 0 });
+				db.stages.Add(new StageModel { stageId = id, isOpened = true, isCleared = id <= cleared, retryCount = id == opened ? lastRetryCount : 0 });
 			}
 			using (var file = File.Create(Path.Combine(player.dataPath, "database.bin"))) {
 				new BinaryFormatter().Serialize(file, db);
@@ -98,6 +98,173 @@ namespace Game.Tests {
 			Assert.Contains("progress_txt: 20%", output);
 			Assert.Contains("header_txt: Stage 1 cleared!", output);
 			Assert.Contains("retryCount_txt: Cleared on your first try!", output);
+		}
+
+		[Fact]
+		public void missingUsesALifeCountsTheRetryAndKeepsTheBest() {
+			var player = new HostPlayer();
+			var output = player.run(with(HostPlayer.toStage(1), "click jump_btn", "wait 5", "show",
+				"click retry_btn", "wait 2", "show", "click jump_btn", "wait 5", "click title_btn", "wait 2", "show"));
+			Assert.Contains("currentbBestProgress_txt: Best: 8%", output);
+			Assert.Contains("life_txt: 9", output);
+			Assert.Contains("retryCount_txt: 2nd try", output);
+			Assert.Contains("progress_txt: 8%", output.Substring(output.LastIndexOf("== scene title")));
+			player.write("playerprefs.json", "{\"ints\":{\"life\":1,\"shouldShowIntro\":0}}");
+			Assert.Contains("== scene noLife", player.run("wait 1", "click stage_btn1", "wait 1.5", "click jump_btn", "wait 5", "click retry_btn", "wait 1", "show"));
+		}
+
+		[Fact]
+		public void clearingOpensTheNextStageAndLaterClearsGiveMedals() {
+			var player = new HostPlayer();
+			saveStages(player, 2, 1);
+			var taps = HostPlayer.clear(HostPlayer.stageData(2));
+			var output = player.run(with(HostPlayer.toStage(2), taps, "wait 1", "show", "click title_btn", "wait 2", "show",
+				"click stage_btn2", "wait 1.5", taps, "wait 1", "show", "click close_btn", "wait 4", "click title_btn", "wait 2",
+				"click stage_btn2", "wait 1.5", taps, "wait 1", "show"));
+			var scenes = output.Split("== scene ");
+			Assert.Contains(scenes, scene => scene.StartsWith("stageClear") && scene.Contains("header_txt: Stage 2 cleared!"));
+			// Stage 3 is open on the title: it shows its progress.
+			Assert.Equal(3, scenes.First(scene => scene.StartsWith("title")).Split("progress_txt:").Length - 1);
+			Assert.Contains(scenes, scene => scene.StartsWith("medalAchieved") && scene.Contains("time_txt: <size=64>"));
+			Assert.Contains("Amplitude: event receive coin", output);
+			Assert.Contains("amount=30", output);
+			Assert.Contains(scenes, scene => scene.StartsWith("medalAchieved") && scene.Contains("time_txt: All perfect!"));
+		}
+
+		[Fact]
+		public void pauseStopsTheGameAndCountsDownOnResume() {
+			var player = new HostPlayer();
+			var output = player.run(with(HostPlayer.toStage(1), "click jump_btn", "wait 1", "key escape", "wait 2", "show",
+				"click resume_btn", "wait 1.2", "show", "wait 3", "show", "pause on", "wait 1", "show"));
+			var scenes = output.Split("== scene ");
+			Assert.Contains(scenes, scene => scene.StartsWith("gamePause") && scene.Contains("[resume_btn]"));
+			Assert.Contains(scenes, scene => scene.StartsWith("gamePause") && scene.Contains("number_txt: 2"));
+			// Time stands still through the pause and its countdown, then the ball goes on.
+			var progress = System.Text.RegularExpressions.Regex.Matches(output, "progress_txt: (\\d+)%").Select(match => int.Parse(match.Groups[1].Value)).ToArray();
+			Assert.Equal(progress[0], progress[1]);
+			Assert.True(progress[2] > progress[1]);
+			Assert.StartsWith("gamePause", scenes.Last());
+		}
+
+		[Fact]
+		public void noLivesCoinsAndTheStore() {
+			var player = new HostPlayer();
+			player.write("playerprefs.json", "{\"ints\":{\"life\":0}}");
+			var output = player.run(with(HostPlayer.toTitle, "click stage_btn1", "wait 1", "show", "click useCoin_btn", "wait 3", "show"));
+			Assert.Contains("== scene noLife", output);
+			Assert.Contains("\"coin\":400", player.read("playerprefs.json"));
+			Assert.Contains("\"life\":10", player.read("playerprefs.json"));
+			var past = System.DateTime.Now.AddHours(-2).ToBinary();
+			player.write("playerprefs.json", "{\"ints\":{\"life\":0,\"coin\":50,\"shouldShowIntro\":0},\"strings\":{\"giftCoin_nextGiftAt\":\"" + past + "\"}}");
+			output = player.run("wait 1", "click stage_btn1", "wait 1", "click useCoin_btn", "wait 1", "show", "click positive_btn", "wait 1",
+				"click giftCoin_btn", "wait 4", "click buyCoin_btn", "wait 1", "show", "click positive_btn", "wait 1", "click playAd_btn", "wait 4");
+			Assert.Contains("body_txt: You don't have enough coins.", output);
+			Assert.Contains("header_txt: Purchase failed", output);
+			// 50, the gift of 30 and the rewarded ad's 20.
+			Assert.Contains("\"coin\":100", player.read("playerprefs.json"));
+		}
+
+		[Fact]
+		public void everyNinthPlayShowsTheInterstitialAtTheRetry() {
+			var player = new HostPlayer();
+			var plays = Enumerable.Repeat(new[] { "click jump_btn", "wait 5", "click retry_btn", "wait 2" }, 9).SelectMany(play => play).ToArray();
+			var output = player.run(with(HostPlayer.toStage(1), plays, "show"));
+			Assert.Equal(1, output.Split("広告を表示します").Length - 2);
+			Assert.Contains("AppLovin: showing an interstitial", output);
+			Assert.Contains("retryCount_txt: 10th try", output);
+		}
+
+		[Fact]
+		public void theRateDialogComesOnceForThisVersion() {
+			var player = new HostPlayer();
+			saveStages(player, 3, 2);
+			var output = player.run(with(HostPlayer.toStage(3), HostPlayer.clear(HostPlayer.stageData(3)), "wait 2", "show", "click later_btn", "wait 1"));
+			Assert.Contains("== scene rateApp", output);
+			Assert.Null(System.Text.Json.Nodes.JsonNode.Parse(player.read("playerprefs.json"))["strings"]["lastRateVersion"]);
+			saveStages(player, 3, 2, 39);
+			output = player.run("wait 1", "click stage_btn3", "wait 1.5", "click jump_btn", "wait 6", "show", "click never_btn", "wait 1");
+			Assert.Contains("== scene rateApp", output);
+			Assert.Contains("\"lastRateVersion\":\"1.0\"", player.read("playerprefs.json"));
+			saveStages(player, 3, 2, 79);
+			Assert.DoesNotContain("== scene rateApp", player.run("wait 1", "click stage_btn3", "wait 1.5", "click jump_btn", "wait 6", "show"));
+		}
+
+		[Fact]
+		public void sharingSendsTheShareTextToTheAndroidIntent() {
+			var player = new HostPlayer();
+			var output = player.run(with(HostPlayer.toStage(1), "click jump_btn", "wait 6", "click share_btn", "wait 1"));
+			Assert.Contains("putExtra(android.intent.extra.TEXT, I made it 8% of the way through Stage 1!", output);
+			Assert.Contains("#StepsStage1", output);
+			Assert.Contains("startActivity", output);
+			saveStages(player, 1, 0, 49);
+			output = player.run("wait 1", "click stage_btn1", "wait 1.5", "click jump_btn", "wait 6", "show", "click share_btn", "wait 2");
+			Assert.Contains("== scene shareRetryCount", output);
+			Assert.Contains("putExtra(android.intent.extra.TEXT, I've retried Stage 1 50 times", output);
+		}
+
+		[Fact]
+		public void friendsStandOnTheirBricksAndArePassed() {
+			using (var server = new LocalServer(new System.Collections.Generic.Dictionary<string, string>())) {
+				var player = new HostPlayer();
+				player.write("account.json", "{\"id\": \"f0\", \"name\": \"Me\", \"friends\": [{\"id\": \"f1\", \"name\": \"Friend\"}]}");
+				player.write("parse.json", "{\"currentUser\": null, \"objects\": [{\"className\": \"_User\", \"objectId\": \"u1\", \"facebookId\": \"f1\", \"reachedStage\": 1, \"reachedPosition\": 10, \"reachedLine\": 1}]}");
+				player.environment["FACEBOOK_ACCOUNT"] = Path.Combine(player.dataPath, "account.json");
+				player.environment["WWW_ORIGIN"] = server.origin;
+				var taps = HostPlayer.clear(HostPlayer.stageData(1));
+				var output = player.run(with("wait 1", "click login_btn", "wait 2", "show", "click stage_btn1", "wait 1.5", taps.Take(4).ToArray(), "wait 10"));
+				Assert.Contains("friendCount_txt: 1", output);
+				Assert.Contains("stage1で自分より進んでいるユーザーは1人います", output);
+				Assert.Contains("/f1/picture", server.requests);
+				var parse = player.read("parse.json");
+				Assert.Contains("\"message\": \"PASSED\"", parse);
+				Assert.Contains("\"reachedPosition\": 24", parse);
+			}
+		}
+
+		[Fact]
+		public void theGameOpeningShowsTheStageClearRatio() {
+			var player = new HostPlayer();
+			player.write("parse.json", "{\"currentUser\": null, \"objects\": [{\"className\": \"StageStatics\", \"objectId\": \"s1\", \"stage1\": 0.42}]}");
+			Assert.Contains("ratio_txt: 42<size=50>.00</size>%", player.run(with(HostPlayer.toStage(1), "show")));
+		}
+
+		[Fact]
+		public void textsFollowTheSystemLanguage() {
+			var player = new HostPlayer();
+			player.environment["LANG"] = "ja_JP.UTF-8";
+			var output = player.run(with("wait 1", "show", HostPlayer.toTitle, "show"));
+			Assert.Contains("not_yet: 今はしない", output);
+			Assert.Contains("settings: 設定", output);
+		}
+
+		[Fact]
+		public void aDevelopBuildReloadsTheStageData() {
+			var feed = "<feed><entry><title>stage1</title><link href='a'/><link href='b'/><link href='c'/><link href='https://sheets.example/stage1.csv'/></entry></feed>";
+			var stage = "1,1,1,1,1,1,1,1,\n1,1,1,1,1,1g,1,1,\n1,1,1,1,1,1,1,1,\n";
+			using (var server = new LocalServer(new System.Collections.Generic.Dictionary<string, string> {
+				{ "/feeds/worksheets/SPREADSHEET_ID/public/values", feed }, { "/stage1.csv", stage } })) {
+				var player = new HostPlayer();
+				player.environment["PRODUCT_NAME"] = "[DEV] Game";
+				player.environment["WWW_ORIGIN"] = server.origin;
+				var output = player.run(with(HostPlayer.toStage(1), "click reloadStageData_btn", "show", "sleep 1500", "wait 0.1", "sleep 1500", "wait 1.5", HostPlayer.clear(stage), "wait 1", "show"));
+				Assert.Contains("retryCount_txt: データベースと通信しています...", output);
+				Assert.Contains("/stage1.csv", server.requests);
+				Assert.Contains("header_txt: Stage 1 cleared!", output);
+			}
+		}
+
+		[Fact]
+		public void progressIsKeptAcrossAStart() {
+			var player = new HostPlayer();
+			player.run(with(HostPlayer.toStage(1), "click jump_btn", "wait 5", "click title_btn", "wait 2",
+				"click settings_btn", "wait 0.5", "set latency_slider 50", "click ok_btn", "wait 1"));
+			var prefs = player.read("playerprefs.json");
+			var user = System.Text.Json.Nodes.JsonNode.Parse(player.read("parse.json"))["currentUser"].ToString();
+			var output = player.run("wait 1", "show", "click settings_btn", "wait 0.5", "show");
+			Assert.Contains("progress_txt: 8%", output);
+			Assert.Contains("latency_txt: 50ms", output);
+			Assert.Contains("\"life\":9", prefs);
+			Assert.Equal(user, System.Text.Json.Nodes.JsonNode.Parse(player.read("parse.json"))["currentUser"].ToString());
 		}
 	}
 }

@@ -27,10 +27,17 @@ namespace Game.Tests {
 			using (var process = Process.Start(start)) {
 				var output = process.StandardOutput.ReadToEndAsync();
 				foreach (var command in commands) {
-					process.StandardInput.WriteLine(command);
+					// "sleep MS" is the player's own pause in real time, for the host's web requests.
+					if (command.StartsWith("sleep ")) {
+						System.Threading.Thread.Sleep(int.Parse(command.Substring(6)));
+					} else {
+						process.StandardInput.WriteLine(command);
+					}
 				}
 				process.StandardInput.Close();
 				process.WaitForExit();
+				// Kept beside the data, to read when a test fails.
+				File.AppendAllText(Path.Combine(dataPath, "host-output.txt"), output.Result);
 				return output.Result;
 			}
 		}
