@@ -73,8 +73,8 @@ namespace DG.Tweening {
 		public static Tweener DOLocalRotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
 			=> Rotate(t, endValue, duration, mode, true);
 
-		// Fast: the shortest way per euler axis; FastBeyond360: the full euler difference; the
-		// AxisAdd modes turn by endValue around the local or world axes.
+		// Fast: the shortest way per euler axis; FastBeyond360: the full euler difference;
+		// LocalAxisAdd turns by endValue around the local axes.
 		static Tweener Rotate(Transform t, Vector3 endValue, float duration, RotateMode mode, bool local) => Make(t, duration, () => {
 			var q0 = local ? t.localRotation : t.rotation;
 			var s = local ? t.localEulerAngles : t.eulerAngles;
@@ -83,7 +83,6 @@ namespace DG.Tweening {
 			return p => {
 				Quaternion q;
 				if (mode == RotateMode.LocalAxisAdd) q = q0 * Quaternion.Euler(endValue.x * p, endValue.y * p, endValue.z * p);
-				else if (mode == RotateMode.WorldAxisAdd) q = Quaternion.Euler(endValue.x * p, endValue.y * p, endValue.z * p) * q0;
 				else q = Quaternion.Euler(p == 1 ? endValue : L(s, e, p));
 				if (local) t.localRotation = q; else t.rotation = q;
 			};

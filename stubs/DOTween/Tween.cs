@@ -10,8 +10,8 @@ namespace DG.Tweening.Core {
 namespace DG.Tweening {
 	public delegate void TweenCallback();
 	public enum Ease { Linear, InSine, OutSine, InQuad, OutQuad, InQuart, OutQuart, InOutQuart, OutExpo, InCirc, OutElastic, OutBack, OutBounce }
-	public enum LoopType { Restart, Yoyo, Incremental }
-	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+	public enum LoopType { Restart, Yoyo }
+	public enum RotateMode { Fast, FastBeyond360, LocalAxisAdd }
 
 	public abstract class Tween {
 		internal bool active = true, isSequenced, locked, unscaled, started, playedOnce, complete;
@@ -134,7 +134,7 @@ namespace DG.Tweening {
 			else { loop = (int)(to / duration); t = Math.Min(1, (to - loop * duration) / duration); }
 			bool back = loopType == LoopType.Yoyo && loop % 2 == 1;
 			float e = Eval(ease, back ? 1 - t : t);
-			apply(loopType == LoopType.Incremental ? loop + e : e);
+			apply(e);
 		}
 	}
 

@@ -13,7 +13,7 @@ public class CriAtomSource : MonoBehaviour {
 }
 
 public static class CriAtomExLatencyEstimator {
-	public enum Status { Stop, Processing, Done, Error }
+	public enum Status { Stop, Done }
 
 	public struct EstimatorInfo {
 		public Status status;

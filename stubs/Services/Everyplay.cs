@@ -30,7 +30,7 @@ public static class Everyplay {
 }
 
 public class EveryplayThumbnailPool : MonoBehaviour {
-	public int availableThumbnailCount { get; private set; }
-	public Texture2D[] thumbnailTextures { get; private set; } = new Texture2D[0];
-	public Vector2 thumbnailScale { get; private set; } = Vector2.one;
+	public int availableThumbnailCount { get; }
+	public Texture2D[] thumbnailTextures { get; } = new Texture2D[0];
+	public Vector2 thumbnailScale { get; } = Vector2.one;
 }

@@ -23,7 +23,7 @@ public delegate void HideUnityDelegate(bool isUnityShown);
 
 public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-public enum HttpMethod { GET, POST, DELETE }
+public enum HttpMethod { GET }
 
 public interface IResult {
 	string Error { get; }
@@ -31,9 +31,7 @@ public interface IResult {
 	string RawResult { get; }
 }
 
-public interface ILoginResult : IResult {
-	AccessToken AccessToken { get; }
-}
+public interface ILoginResult : IResult {}
 
 public interface IGraphResult : IResult {}
 
@@ -86,7 +84,7 @@ public static class FB {
 				["granted_permissions"] = new JsonArray((permissions ?? Enumerable.Empty<string>()).Select(p => (JsonNode)p).ToArray())
 			};
 			Debug.Log("Facebook: logged in as " + account.id + " (" + account.name + ")");
-			result = new Result("LoginResult", null, false, raw.ToJsonString()) { AccessToken = token };
+			result = new Result("LoginResult", null, false, raw.ToJsonString());
 		}
 		if (callback != null) callback(result);
 	}
@@ -139,7 +137,6 @@ public static class FB {
 		public string Error { get; private set; }
 		public bool Cancelled { get; private set; }
 		public string RawResult { get; private set; }
-		public AccessToken AccessToken { get; set; }
 
 		public override string ToString() {
 			return string.Format("[{0}] Error: {1}, Cancelled: {2}, RawResult: {3}", kind, Error ?? "null", Cancelled, RawResult);

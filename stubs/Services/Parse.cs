@@ -68,7 +68,6 @@ public class ParseException : Exception {
 	public enum ErrorCode {
 		OtherCause = -1,
 		ConnectionFailed = 100,
-		ObjectNotFound = 101,
 		UsernameMissing = 200,
 		PasswordMissing = 201,
 		UsernameTaken = 202,
@@ -112,8 +111,7 @@ public class ParseObject {
 	}
 
 	public string ClassName { get { return s.className; } }
-	public string ObjectId { get { return s.objectId; } set { s.objectId = value; } }
-	public DateTime? CreatedAt { get { return s.createdAt; } }
+	public string ObjectId { get { return s.objectId; } }
 	public DateTime? UpdatedAt { get { return s.updatedAt; } }
 
 	public object this[string key] {
@@ -327,20 +325,15 @@ public static class ParsePush {
 }
 
 public class ParsePushNotificationEventArgs : EventArgs {
-	internal ParsePushNotificationEventArgs(IDictionary<string, object> payload, string stringPayload) {
-		Payload = payload;
-		StringPayload = stringPayload;
-	}
-
-	public IDictionary<string, object> Payload { get; private set; }
-	public string StringPayload { get; private set; }
+	public IDictionary<string, object> Payload { get; }
+	public string StringPayload { get; }
 }
 
 // The server side: the stored objects as JSON records, the file, and the value conversions.
 internal static class Store {
 	internal sealed class State {
 		public string className, objectId;
-		public DateTime? createdAt, updatedAt;
+		public DateTime? updatedAt;
 		public Dictionary<string, object> values = new Dictionary<string, object>();
 		public HashSet<string> dirty = new HashSet<string>();
 	}
@@ -403,7 +396,7 @@ internal static class Store {
 	}
 
 	internal static State StateOf(Rec r) {
-		var s = new State { className = r.className, objectId = r.objectId, createdAt = r.createdAt, updatedAt = r.updatedAt };
+		var s = new State { className = r.className, objectId = r.objectId, updatedAt = r.updatedAt };
 		foreach (var kv in r.fields) s.values[kv.Key] = Decode(kv.Value);
 		return s;
 	}
@@ -465,7 +458,6 @@ internal static class Store {
 		var r = Find(s.objectId);
 		if (r == null) {
 			if (s.objectId == null) s.objectId = NewId(10);
-			s.createdAt = now;
 			r = new Rec { className = s.className, objectId = s.objectId, createdAt = now };
 			recs.Add(r);
 			s.dirty.UnionWith(s.values.Keys);

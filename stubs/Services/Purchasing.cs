@@ -8,22 +8,18 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing {
 
-public enum ProductType { Consumable, NonConsumable, Subscription }
+public enum ProductType { Consumable, NonConsumable }
 
-public enum PurchaseProcessingResult { Complete, Pending }
+public enum PurchaseProcessingResult { Complete }
 
-public enum PurchaseFailureReason {
-	PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-	UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown
-}
+public enum PurchaseFailureReason { PurchasingUnavailable }
 
 public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
 
-public enum FakeStoreUIMode { Default, StandardUser, DeveloperUser }
+public enum FakeStoreUIMode { StandardUser }
 
 public interface IStoreListener {
 	void OnInitializeFailed(InitializationFailureReason error);
-	PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
 	void OnPurchaseFailed(Product i, PurchaseFailureReason p);
 	void OnInitialized(IStoreController controller, IExtensionProvider extensions);
 }
@@ -81,9 +77,7 @@ public class ProductCollection {
 }
 
 public class PurchaseEventArgs {
-	internal PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
-
-	public Product purchasedProduct { get; private set; }
+	public Product purchasedProduct { get; }
 }
 
 public class StandardPurchasingModule : IPurchasingModule {
@@ -116,9 +110,8 @@ public class ConfigurationBuilder {
 	}
 
 	sealed class GooglePlayConfiguration : IGooglePlayConfiguration {
-		internal string publicKey;
-
-		public void SetPublicKey(string key) { publicKey = key; }
+		// No store checks receipts here, so the key is not needed.
+		public void SetPublicKey(string key) {}
 	}
 }
 

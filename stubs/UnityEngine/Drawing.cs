@@ -43,11 +43,8 @@ namespace UnityEngine {
 	}
 
 	public class Renderer : Component {
-		[SerializeField] bool m_Enabled = true;
 		[SerializeField] Material m_Material;
 		[NonSerialized] bool instanced;
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public Material sharedMaterial { get { return m_Material; } set { m_Material = value; instanced = false; } }
 		// As in Unity, the first use of material gives this renderer its own copy of the shared one.
 		public Material material {
 			get {
@@ -57,7 +54,6 @@ namespace UnityEngine {
 				}
 				return m_Material;
 			}
-			set { m_Material = value; instanced = value != null; }
 		}
 	}
 
@@ -71,43 +67,36 @@ namespace UnityEngine {
 	}
 
 	public class Texture : Object {
-		internal int w, h;
-		public virtual int width { get { return w; } set { w = value; } }
-		public virtual int height { get { return h; } set { h = value; } }
+		internal int w;
+		public virtual int width { get { return w; } }
 	}
 
 	public class Texture2D : Texture {
-		public Texture2D(int width, int height) { w = width; h = height; name = ""; }
+		public Texture2D(int width, int height) { w = width; name = ""; }
 
-		// Reads the size from a PNG's header; other data gives Unity's 8x8 "bad image" texture and false.
+		// Reads the width from a PNG's header; other data gives Unity's 8x8 "bad image" texture and false.
 		public bool LoadImage(byte[] data) {
 			byte[] sig = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
 			bool png = data != null && data.Length >= 24 && data.AsSpan(0, 8).SequenceEqual(sig) && data[12] == 'I' && data[13] == 'H' && data[14] == 'D' && data[15] == 'R';
-			if (!png) { w = h = 8; return false; }
+			if (!png) { w = 8; return false; }
 			w = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
-			h = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
 			return true;
 		}
 	}
 
 	public sealed class Sprite : Object {
 		Sprite() {}
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
-			return new Sprite { texture = texture, rect = rect, pivot = pivot, name = "" };
+			return new Sprite { name = "" };
 		}
 	}
 
 	public sealed class ParticleSystem : Component {
-		[NonSerialized] bool playing;
-		public bool isPlaying { get { return playing; } }
-		public void Play(bool withChildren = true) { playing = true; }
-		public void Stop(bool withChildren = true) { playing = false; }
+		// Nothing is drawn here.
+		public void Play(bool withChildren = true) {}
 	}
 
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal }
 
 	public sealed class Font : Object {
 		// Glyphs asked for, by size and style (there is no glyph atlas to fill).
@@ -119,35 +108,23 @@ namespace UnityEngine {
 		}
 	}
 
-	public sealed class AudioClip : Object {
-		AudioClip() {}
-		public float length { get; private set; }
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
-			return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
-		}
-	}
+	public sealed class AudioClip : Object {}
 
-	public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+	public enum FFTWindow { Rectangular }
 
 	// No sound device: time runs by the frames' unscaled time while playing and not paused, on an active object.
-	// Without a clip (or one of no length) it plays on without end.
+	// There are no clips, so it plays on without end.
 	public sealed class AudioSource : Behaviour {
 		static readonly List<AudioSource> all = new List<AudioSource>();
-		[SerializeField] AudioClip m_Clip;
 		[SerializeField] float m_Pitch = 1;
-		[SerializeField] float m_Volume = 1;
-		[SerializeField] bool m_Loop;
 		[NonSerialized] bool playing, paused;
 		[NonSerialized] float position;
 
 		public AudioSource() { all.Add(this); }
 
-		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
-		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 		public bool isPlaying { get { return playing && !paused; } }
-		public float time { get { return position; } set { position = Math.Max(0, value); } }
+		public float time { get { return position; } }
 
 		public void Play() { position = 0; playing = true; paused = false; }
 		public void Stop() { playing = false; paused = false; position = 0; }
@@ -160,9 +137,6 @@ namespace UnityEngine {
 			foreach (var a in all) {
 				if (!a.playing || a.paused || a.go == null || !a.enabled || a.go.isPrefab || !a.go.activeInHierarchy) continue;
 				a.position += dt;
-				float length = a.m_Clip != null ? a.m_Clip.length : 0;
-				if (length <= 0 || a.position < length) continue;
-				if (a.m_Loop) a.position %= length; else a.Stop();
 			}
 		}
 	}

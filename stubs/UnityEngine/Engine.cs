@@ -25,7 +25,6 @@ namespace UnityEngine {
 		static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> loads = new List<(string, LoadSceneMode, AsyncOperation)>();
 		static readonly List<string> unloads = new List<string>();
 		static readonly List<Object> doomed = new List<Object>();
-		static List<(Object obj, double at)> doomedLater = new List<(Object, double)>();
 		internal static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> keysPressed = new HashSet<KeyCode>();
 		static readonly MainThread scheduler = new MainThread();
@@ -36,8 +35,6 @@ namespace UnityEngine {
 		internal static SceneData SceneForNew { get { return building ?? active; } }
 		// While a builder runs, Awake/OnEnable wait until it returns, since it wires fields after AddComponent.
 		internal static bool Deferring { get { return building != null; } }
-		// The scheduler game code runs on (TaskScheduler.Current inside a frame); its tasks run at the next frame.
-		public static TaskScheduler MainThreadScheduler { get { return scheduler; } }
 
 		public static void RegisterScene(string name, Action build) { builders[name] = build; }
 
@@ -134,9 +131,6 @@ namespace UnityEngine {
 				foreach (var g in objects.ToArray())
 					if (!g.destroyed && g.transform.parentT == null && g.sceneData == scene) DestroyNow(g);
 			}
-			var later = new List<(Object, double)>();
-			foreach (var d in doomedLater) if (Time.timeD >= d.at - 1e-6) doomed.Add(d.obj); else later.Add(d);
-			doomedLater = later;
 			while (doomed.Count > 0) {
 				var batch = doomed.ToArray();
 				doomed.Clear();
@@ -220,10 +214,10 @@ namespace UnityEngine {
 			return list;
 		}
 
-		// Destroy takes effect at the end of the frame (or after t seconds of game time).
-		internal static void Destroy(Object obj, float t) {
+		// Destroy takes effect at the end of the frame.
+		internal static void Destroy(Object obj) {
 			if (obj is null) return;
-			if (t > 0) doomedLater.Add((obj, Time.timeD + t)); else doomed.Add(obj);
+			doomed.Add(obj);
 		}
 
 		static void DestroyNow(Object obj) {
@@ -349,20 +343,18 @@ namespace UnityEngine {
 
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0; } }
 	}
 
 	// Time passes only as frames run: each frame is exactly 1/60 s, scaled by timeScale for game time.
 	public static class Time {
 		const double Step = 1.0 / 60;
-		internal static double timeD, unscaledD;
+		internal static double timeD;
 		static float dt = (float)Step, udt = (float)Step, scale = 1;
 		static int frames;
 
 		public static float deltaTime { get { return dt; } }
 		public static float unscaledDeltaTime { get { return udt; } }
 		public static float time { get { return (float)timeD; } }
-		public static float unscaledTime { get { return (float)unscaledD; } }
 		public static int frameCount { get { return frames; } }
 		public static float timeScale { get { return scale; } set { scale = Math.Max(0, value); } }
 
@@ -370,7 +362,6 @@ namespace UnityEngine {
 			frames++;
 			udt = (float)Step;
 			dt = (float)(Step * scale);
-			unscaledD += Step;
 			timeD += Step * scale;
 		}
 	}
@@ -381,7 +372,7 @@ namespace UnityEngine {
 		public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2f, Screen.height / 2f, 0); } }
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319 }
+	public enum KeyCode { Escape = 27 }
 }
 
 namespace UnityEngine.SceneManagement {
@@ -391,7 +382,6 @@ namespace UnityEngine.SceneManagement {
 		internal readonly Engine.SceneData data;
 		internal Scene(Engine.SceneData data) { this.data = data; }
 		public string name { get { return data?.name; } }
-		public bool isLoaded { get { return data != null && Engine.loaded.Contains(data); } }
 		public GameObject[] GetRootGameObjects() {
 			var d = data;
 			return Engine.objects.Where(g => d != null && !g.destroyed && !g.isPrefab && g.transform.parent == null && g.sceneData == d).ToArray();

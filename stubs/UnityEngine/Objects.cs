@@ -11,19 +11,16 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute {}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute {}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute {
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) {}
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute {
-		public readonly float min, max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+		public RangeAttribute(float min, float max) {}
 	}
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute {}
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 	public sealed class RequireComponent : Attribute {
-		public readonly Type m_Type0, m_Type1;
+		public readonly Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
 	}
 
 	public class Object {
@@ -34,7 +31,6 @@ namespace UnityEngine {
 		internal bool destroyed;
 
 		public virtual string name { get { return objName; } set { objName = value; } }
-		public int GetInstanceID() { return id; }
 		internal virtual bool IsAlive { get { return !destroyed; } }
 
 		// A destroyed object (or a component of a destroyed GameObject) equals null, as in Unity.
@@ -49,16 +45,13 @@ namespace UnityEngine {
 		public override int GetHashCode() { return id; }
 		public override string ToString() { return IsAlive ? name + " (" + GetType().FullName + ")" : "null"; }
 
-		public static void Destroy(Object obj) { Engine.Destroy(obj, 0); }
-		public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
+		public static void Destroy(Object obj) { Engine.Destroy(obj); }
 		public static void DontDestroyOnLoad(Object target) {
 			var go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go != null) go.transform.root.gameObject.sceneData = Engine.ddol;
 		}
 
-		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Instantiate(original, parent); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original); }
 
 		// Non-scene objects (materials, textures ...) are copied member by member.
 		internal virtual Object CloneObject() {
@@ -75,7 +68,6 @@ namespace UnityEngine {
 		internal Engine.SceneData sceneData;
 		readonly RectTransform rt;
 
-		public GameObject() : this("New Game Object") {}
 		public GameObject(string name) {
 			this.name = name;
 			sceneData = Engine.SceneForNew;
@@ -94,7 +86,6 @@ namespace UnityEngine {
 				return true;
 			}
 		}
-		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(rt.root.go.sceneData); } }
 
 		public void SetActive(bool value) {
 			if (selfActive == value) return;
@@ -107,8 +98,7 @@ namespace UnityEngine {
 		public Component AddComponent(Type type) {
 			if (typeof(Transform).IsAssignableFrom(type)) return rt;
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var req in new[] { rc.m_Type0, rc.m_Type1 })
-					if (req != null && GetComponent(req) == null) AddComponent(req);
+				if (rc.m_Type0 != null && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			var c = CreateComponent(type);
 			if (c is MonoBehaviour mb && !isPrefab && activeInHierarchy && !Engine.Deferring) Engine.Awake(mb);
 			return c;
@@ -134,10 +124,6 @@ namespace UnityEngine {
 		public Component GetComponent(Type type) {
 			foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
 			return null;
-		}
-		public T GetComponentInChildren<T>(bool includeInactive = false) {
-			var all = GetComponentsInChildren<T>(includeInactive);
-			return all.Length > 0 ? all[0] : default(T);
 		}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			var found = new List<T>();
@@ -185,10 +171,6 @@ namespace UnityEngine {
 		internal override bool IsAlive { get { return !destroyed && go is not null && !go.destroyed; } }
 
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
 	}
 
 	public class Transform : Component, IEnumerable {
@@ -203,7 +185,7 @@ namespace UnityEngine {
 		public Vector3 localPosition { get { return lp; } set { lp = value; } }
 		public Quaternion localRotation { get { return lr; } set { lr = value; } }
 		public Vector3 localScale { get { return ls; } set { ls = value; } }
-		public Vector3 localEulerAngles { get { return lr.eulerAngles; } set { lr = Quaternion.Euler(value); } }
+		public Vector3 localEulerAngles { get { return lr.eulerAngles; } }
 		public Vector3 position {
 			get { return parentT == null ? lp : parentT.TransformPoint(lp); }
 			set { lp = parentT == null ? value : parentT.InverseTransformPoint(value); }
@@ -212,13 +194,11 @@ namespace UnityEngine {
 			get { return parentT == null ? lr : parentT.rotation * lr; }
 			set { lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 		public Vector3 lossyScale { get { return parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls); } }
 
 		public Transform parent { get { return parentT; } set { SetParent(value, true); } }
 		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
 		public void SetParent(Transform p) { SetParent(p, true); }
@@ -259,7 +239,6 @@ namespace UnityEngine {
 		internal Vector2 size = new Vector2(100, 100);
 		internal RectTransform() {}
 		public Vector2 anchoredPosition { get { return new Vector2(lp.x, lp.y); } set { lp = new Vector3(value.x, value.y, lp.z); } }
-		public Vector2 sizeDelta { get { return size; } set { size = value; } }
 		public Rect rect { get { return new Rect(-size.x / 2, -size.y / 2, size.x, size.y); } }
 	}
 
@@ -273,7 +252,6 @@ namespace UnityEngine {
 				if (this is MonoBehaviour mb) Engine.EnabledChanged(mb);
 			}
 		}
-		public bool isActiveAndEnabled { get { return m_Enabled && go != null && go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour {
@@ -344,7 +322,7 @@ namespace UnityEngine {
 
 	// Instantiate: copies a hierarchy with the fields Unity would serialize, re-pointing references inside it to the copy.
 	static class Cloner {
-		public static Object Instantiate(Object original, Transform parent) {
+		public static Object Instantiate(Object original) {
 			if (original is null || !original.IsAlive) throw new ArgumentException("The Object you want to instantiate is null.");
 			var srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null) return original.CloneObject();
@@ -353,7 +331,6 @@ namespace UnityEngine {
 			var root = Copy(srcGo, null, map, pairs);
 			root.name = srcGo.name + "(Clone)";
 			foreach (var (src, dst) in pairs) CopyFields(src, dst, map);
-			if (parent != null) root.transform.SetParent(parent, false);
 			if (!Engine.Deferring)
 				foreach (var (_, dst) in pairs)
 					if (dst is MonoBehaviour mb && !mb.awoken && !mb.destroyed && mb.go.activeInHierarchy) Engine.Awake(mb);

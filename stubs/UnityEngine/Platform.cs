@@ -11,16 +11,11 @@ using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-	public enum SystemLanguage {
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-		Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-		Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish,
-		Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
-	}
+	public enum SystemLanguage { Chinese, English, French, Japanese, ChineseSimplified, ChineseTraditional }
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
 	public static class Application {
 		public static string persistentDataPath {
@@ -94,7 +89,7 @@ namespace UnityEngine {
 	public static class Screen {
 		public static int width { get; private set; } = 1136;
 		public static int height { get; private set; } = 640;
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { refreshRate = 60 }; } }
 		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
 	}
 
@@ -106,7 +101,6 @@ namespace UnityEngine {
 	public static class PlayerPrefs {
 		sealed class Store {
 			public Dictionary<string, int> ints = new Dictionary<string, int>();
-			public Dictionary<string, float> floats = new Dictionary<string, float>();
 			public Dictionary<string, string> strings = new Dictionary<string, string>();
 		}
 		static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
@@ -128,13 +122,10 @@ namespace UnityEngine {
 		}
 
 		public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out var v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0) { return S.floats.TryGetValue(key, out var v) ? v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out var v) ? v : defaultValue; }
 		public static void SetInt(string key, int value) { DeleteKey(key); S.ints[key] = value; }
-		public static void SetFloat(string key, float value) { DeleteKey(key); S.floats[key] = value; }
 		public static void SetString(string key, string value) { DeleteKey(key); S.strings[key] = value; }
-		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
+		public static void DeleteKey(string key) { S.ints.Remove(key); S.strings.Remove(key); }
 		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(S, json)); }
 	}
 
@@ -151,29 +142,20 @@ namespace UnityEngine {
 		}
 
 		public static void Log(object message) { Write("Log", message); }
-		public static void Log(object message, Object context) { Write("Log", message); }
 		public static void LogWarning(object message) { Write("Warning", message); }
-		public static void LogWarning(object message, Object context) { Write("Warning", message); }
 		public static void LogError(object message) { Write("Error", message); }
-		public static void LogError(object message, Object context) { Write("Error", message); }
 		// The engine's own reflection frames are left out of the trace.
 		public static void LogException(Exception exception) {
 			Write("Exception", string.Join("\n", exception.ToString().Split('\n').Where(l =>
 				!l.Contains("System.Reflection.") && !l.Contains("InvokeStub_") && !l.Contains("UnityEngine.Hooks.Call")).Select(l => l.TrimEnd('\r'))));
 		}
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 		public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args)); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) {}
 	}
 
 	public class TextAsset : Object {
-		readonly byte[] data;
-		public TextAsset() : this("") {}
-		public TextAsset(string text) : this(text, Encoding.UTF8.GetBytes(text ?? "")) {}
-		public TextAsset(string text, byte[] bytes) { this.text = text ?? ""; data = bytes; }
+		public TextAsset(string text) { this.text = text ?? ""; }
 		public string text { get; }
-		public byte[] bytes { get { return data; } }
 		public override string ToString() { return text; }
 	}
 
@@ -189,9 +171,8 @@ namespace UnityEngine {
 			var bytes = File.ReadAllBytes(file);
 			string text;
 			using (var reader = new StreamReader(new MemoryStream(bytes), Encoding.UTF8, true)) text = reader.ReadToEnd();
-			return new TextAsset(text, bytes) { name = Path.GetFileName(full) };
+			return new TextAsset(text) { name = Path.GetFileName(full) };
 		}
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 	}
 
 	public static class JsonUtility {
@@ -202,14 +183,13 @@ namespace UnityEngine {
 	// A real HTTP GET, started at construction and finished on another thread; the frame loop never waits for it.
 	// WWW_ORIGIN (such as http://127.0.0.1:8080) replaces every URL's scheme and host; it must be on this machine,
 	// and without it no request leaves the machine.
-	public sealed class WWW : CustomYieldInstruction, IDisposable {
+	public sealed class WWW : CustomYieldInstruction {
 		static readonly HttpClient http = new HttpClient(new SocketsHttpHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(30) };
 		volatile bool done;
 		byte[] data = new byte[0];
 		string failure;
 
 		public WWW(string url) {
-			this.url = url;
 			var origin = Environment.GetEnvironmentVariable("WWW_ORIGIN");
 			if (string.IsNullOrEmpty(origin)) { Fail("offline: set WWW_ORIGIN"); return; }
 			if (!Uri.TryCreate(origin, UriKind.Absolute, out var o) || !o.IsLoopback) { Fail("offline: WWW_ORIGIN must be an address on this machine"); return; }
@@ -233,8 +213,6 @@ namespace UnityEngine {
 
 		void Fail(string message) { failure = message; done = true; }
 
-		public string url { get; }
-		public bool isDone { get { return done; } }
 		public string error { get { return done ? failure : null; } }
 		public byte[] bytes { get { return done ? data : new byte[0]; } }
 		public string text {
@@ -245,7 +223,6 @@ namespace UnityEngine {
 		public Texture2D texture { get { var tex = new Texture2D(2, 2); tex.LoadImage(bytes); return tex; } }
 		public Texture2D textureNonReadable { get { return texture; } }
 		public override bool keepWaiting { get { return !done; } }
-		public void Dispose() {}
 	}
 
 	// The Android bridge: no Java here, so every call is logged with its arguments; object results are new stand-ins.

@@ -22,7 +22,6 @@ namespace UnityEngine.Events {
 	public class UnityEvent<T0> : UnityEventBase {
 		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
 		public void Invoke(T0 arg0) { foreach (var call in calls.ToArray()) call(arg0); }
 	}
 }
@@ -52,7 +51,6 @@ namespace UnityEngine.UI {
 				}
 				return m_Material;
 			}
-			set { m_Material = value; ownMaterial = value != null; }
 		}
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 	}
@@ -80,8 +78,8 @@ namespace UnityEngine.UI {
 		[SerializeField] FontStyle m_FontStyle = FontStyle.Normal;
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		public Font font { get { return m_Font; } set { m_Font = value; } }
-		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
-		public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
+		public int fontSize { get { return m_FontSize; } }
+		public FontStyle fontStyle { get { return m_FontStyle; } }
 	}
 
 	public class Selectable : MonoBehaviour {
@@ -96,7 +94,7 @@ namespace UnityEngine.UI {
 	public class Button : Selectable {
 		[Serializable] public class ButtonClickedEvent : UnityEvent {}
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+		public ButtonClickedEvent onClick { get { return m_OnClick; } }
 	}
 
 	public class Toggle : Selectable {
@@ -115,18 +113,16 @@ namespace UnityEngine.UI {
 
 	public class Slider : Selectable {
 		[Serializable] public class SliderEvent : UnityEvent<float> {}
-		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1;
 		[SerializeField] float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
-		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
 		// Clamped to the range; only a change raises onValueChanged.
 		public float value {
 			get { return m_Value; }
 			set {
-				float v = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+				float v = Mathf.Clamp(value, 0, m_MaxValue);
 				if (v == m_Value) return;
 				m_Value = v;
 				m_OnValueChanged.Invoke(v);
