@@ -107,13 +107,14 @@ public static class Scenes {
 		shared<GameMainCamera>(camera).myCamera = share(camera.AddComponent<Camera>());
 		shared<MusicController>("musicController");
 		var player = shared<Player>("player");
-		player.ball = shared<Ball>("ball", player.transform);
+		player.ball = add<Ball>("ball", player.transform);
 		player.spotlight_gfx = new GameObject("spotlight_gfx");
 		player.spotlight_gfx.AddComponent<SpriteRenderer>();
 		player.spotlight_gfx.SetActive(false);
 
 		var stage = shared<Stage>("stage");
 		stage.brick_prefab = brick("brick_prefab").gameObject;
+		Engine.MakePrefab(stage.brick_prefab);
 		stage.line0 = line(stage, 0);
 		stage.line1 = line(stage, 1);
 		stage.line2 = line(stage, 2);
@@ -174,9 +175,6 @@ public static class Scenes {
 		brick.bestScoreFlag.SetActive(false);
 		brick.missPoint.SetActive(false);
 		brick.coin.SetActive(false);
-		if (name == "brick_prefab") {
-			Engine.MakePrefab(brick.gameObject);
-		}
 		return brick;
 	}
 
