@@ -3,11 +3,7 @@
 using UnityEngine;
 
 public class CriAtomSource : MonoBehaviour {
-	// The cue last played.
-	public string cueName { get; set; }
-
 	public void Play(string cueName) {
-		this.cueName = cueName;
 		Debug.Log("CriAtomSource: play " + cueName);
 	}
 }

@@ -115,11 +115,6 @@ public class ParseObject {
 	public DateTime? UpdatedAt { get { return s.updatedAt; } }
 
 	public object this[string key] {
-		get {
-			object v;
-			if (!s.values.TryGetValue(key, out v)) throw new KeyNotFoundException("Key " + key + " not found in " + s.className);
-			return Store.To(v, typeof(object));
-		}
 		set {
 			s.values[key] = value;
 			s.dirty.Add(key);

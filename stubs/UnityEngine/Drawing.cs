@@ -27,7 +27,6 @@ namespace UnityEngine {
 			textures = new Dictionary<string, Texture>(source.textures);
 			scales = new Dictionary<string, Vector2>(source.scales);
 		}
-		internal override Object CloneObject() { return new Material(this); }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }

@@ -163,7 +163,6 @@ namespace UnityEngine {
 				foreach (var mb in behaviours.ToArray())
 					if (!mb.destroyed && !mb.awoken && !mb.go.isPrefab && mb.go.activeInHierarchy) Awake(mb);
 			}
-			if (op != null) op.isDone = true;
 		}
 
 		// Lifecycle
@@ -315,8 +314,6 @@ namespace UnityEngine {
 			get {
 				switch (wait) {
 					case WaitForSeconds _: return Time.frameCount > yieldFrame && Time.timeD >= resumeAt - 1e-6;
-					case Coroutine c: return c.done;
-					case AsyncOperation op: return op.isDone;
 					default: return Time.frameCount > yieldFrame;
 				}
 			}
@@ -341,9 +338,7 @@ namespace UnityEngine {
 		public override bool keepWaiting { get { return !predicate(); } }
 	}
 
-	public class AsyncOperation : YieldInstruction {
-		public bool isDone { get; internal set; }
-	}
+	public class AsyncOperation : YieldInstruction {}
 
 	// Time passes only as frames run: each frame is exactly 1/60 s, scaled by timeScale for game time.
 	public static class Time {

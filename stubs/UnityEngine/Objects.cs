@@ -52,13 +52,6 @@ namespace UnityEngine {
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original); }
-
-		// Non-scene objects (materials, textures ...) are copied member by member.
-		internal virtual Object CloneObject() {
-			var copy = (Object)MemberwiseClone();
-			copy.id = Interlocked.Increment(ref lastId);
-			return copy;
-		}
 	}
 
 	public sealed class GameObject : Object {
@@ -167,13 +160,13 @@ namespace UnityEngine {
 
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go?.transform; } }
-		public override string name { get { return go?.name; } set { go.name = value; } }
+		public override string name { get { return go?.name; } }
 		internal override bool IsAlive { get { return !destroyed && go is not null && !go.destroyed; } }
 
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 	}
 
-	public class Transform : Component, IEnumerable {
+	public class Transform : Component {
 		internal Transform parentT;
 		internal readonly List<Transform> children = new List<Transform>();
 		internal Vector3 lp;
@@ -199,7 +192,6 @@ namespace UnityEngine {
 
 		public Transform parent { get { return parentT; } set { SetParent(value, true); } }
 		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
-		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
 		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) {
@@ -312,8 +304,7 @@ namespace UnityEngine {
 		public static void Call(MonoBehaviour mb, MethodInfo m, object[] args = null) {
 			if (m == null) return;
 			try {
-				var result = m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, args, null);
-				if (result is IEnumerator routine && m.Name == "Start") mb.StartCoroutine(routine);
+				m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, args, null);
 			} catch (Exception e) {
 				Debug.LogException(e);
 			}
@@ -325,7 +316,6 @@ namespace UnityEngine {
 		public static Object Instantiate(Object original) {
 			if (original is null || !original.IsAlive) throw new ArgumentException("The Object you want to instantiate is null.");
 			var srcGo = original as GameObject ?? (original as Component)?.gameObject;
-			if (srcGo == null) return original.CloneObject();
 			var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
 			var pairs = new List<(Component src, Component dst)>();
 			var root = Copy(srcGo, null, map, pairs);
