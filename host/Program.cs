@@ -68,12 +68,12 @@ public static class Program {
 			Console.WriteLine("== scene " + scene.name);
 			foreach (var root in scene.GetRootGameObjects()) {
 				foreach (var text in root.GetComponentsInChildren<Text>()) {
-					if (!string.IsNullOrEmpty(text.text)) {
+					if (!string.IsNullOrEmpty(text.text) && seen(text)) {
 						Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", "\\n"));
 					}
 				}
 				foreach (var button in root.GetComponentsInChildren<Selectable>()) {
-					if (button is Button || button is Toggle) {
+					if ((button is Button || button is Toggle) && seen(button)) {
 						Console.WriteLine("  [" + button.name + "]" + (button.interactable ? "" : " (disabled)"));
 					}
 				}
@@ -82,12 +82,12 @@ public static class Program {
 	}
 
 	static void click(string name) {
-		var toggle = find<Toggle>(name);
+		var toggle = find<Toggle>(name, true);
 		if (toggle != null) {
 			toggle.isOn = !toggle.isOn;
 			return;
 		}
-		var button = find<Button>(name);
+		var button = find<Button>(name, true);
 		if (button == null || !button.interactable) {
 			Console.WriteLine("no active button " + name);
 			return;
@@ -95,12 +95,18 @@ public static class Program {
 		button.onClick.Invoke();
 	}
 
+	// What Unity draws and lets a tap hit: active, and not scaled to zero through its parents.
+	static bool seen(Component control) {
+		var scale = control.transform.lossyScale;
+		return control.gameObject.activeInHierarchy && scale.x != 0 && scale.y != 0;
+	}
+
 	// The top-most scene first, as the player sees and taps it.
-	static T find<T>(string name) where T : Component {
+	static T find<T>(string name, bool seenOnly = false) where T : Component {
 		for (int i = SceneManager.sceneCount - 1; i >= 0; i--) {
 			var found = SceneManager.GetSceneAt(i).GetRootGameObjects()
 				.SelectMany(root => root.GetComponentsInChildren<T>())
-				.FirstOrDefault(c => c.name == name);
+				.FirstOrDefault(c => c.name == name && (!seenOnly || seen(c)));
 			if (found != null) {
 				return found;
 			}

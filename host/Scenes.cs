@@ -23,29 +23,49 @@ public static class Scenes {
 		});
 		scene("loading", () => add<LoadingSceneController>("LoadingSceneController"));
 		scene("dialog", () => add<DialogSceneController>("DialogSceneController"));
-		scene("gameMiss", () => add<GameMissSceneController>("GameMissSceneController").replayView = replayView());
+		scene("gameMiss", () => {
+			var controller = add<GameMissSceneController>("GameMissSceneController");
+			controller.replayView = replayView();
+			wire(controller);
+			inside(controller.coinBalloon.gameObject, controller.playAd_btn, controller.coinBalloonBG_btn);
+		});
 		scene("stageClear", () => {
 			shared<SpriteHolder>("sprites");
-			add<StageClearSceneController>("StageClearSceneController").replayView = replayView();
+			var controller = add<StageClearSceneController>("StageClearSceneController");
+			controller.replayView = replayView();
+			wire(controller);
+			inside(controller.clearTime, controller.clearTime_txt, controller.medal_iv);
 		});
 		scene("medalAchieved", () => {
 			shared<SpriteHolder>("sprites");
 			add<MedalAchievedSceneController>("MedalAchievedSceneController");
 		});
 		scene("coinIncrease", () => add<CoinIncreaseSceneController>("CoinIncreaseSceneController"));
-		scene("noLife", () => add<NoLifeSceneController>("NoLifeSceneController"));
+		scene("noLife", () => {
+			var controller = add<NoLifeSceneController>("NoLifeSceneController");
+			wire(controller);
+			inside(controller.noLife_window, controller.header_txt, controller.useCoin_btn, controller.buyCoin_btn, controller.coin500Price_txt,
+				controller.buyEternalLife_btn, controller.eternalLifePrice_txt, controller.playAd_btn, controller.howToGetCoin_btn, controller.close_btn);
+			inside(controller.howToGetCoin_window, controller.giftCoin_btn, controller.nextGiftCoinAt_txt, controller.closeHowToGetCoinWindow_btn);
+			inside(controller.lifeIndicator_window, controller.life_txt, controller.eternal_icon);
+		});
 		scene("playAd", () => add<PlayAdSceneController>("PlayAdSceneController"));
 		scene("ad", () => add<AdSceneController>("AdSceneController"));
 		scene("rateApp", () => {
 			var controller = add<RateAppSceneController>("RateAppSceneController");
 			wire(controller);
+			inside(controller.window, controller.header_txt, controller.later_btn, controller.ok_btn, controller.never_btn);
 			controller.stars = new Image[5];
 			for (int i = 0; i < controller.stars.Length; i++) {
 				controller.stars[i] = add<Image>("star" + i, controller.window.transform);
 			}
 		});
 		scene("gamePause", () => add<GamePauseSceneController>("GamePauseSceneController"));
-		scene("shareRetryCount", () => add<ShareRetryCountController>("ShareRetryCountController"));
+		scene("shareRetryCount", () => {
+			var controller = add<ShareRetryCountController>("ShareRetryCountController");
+			wire(controller);
+			inside(controller.window, controller.stage_txt, controller.retryCount_txt, controller.share_btn, controller.cancel_btn);
+		});
 		scene("everyplayShareGuide", () => add<EveryplayShareGuideSceneController>("EveryplayShareGuideSceneController"));
 	}
 
@@ -198,6 +218,13 @@ public static class Scenes {
 
 	static void label(GameObject parent, string key) {
 		add<Text>(key.ToLower(), parent.transform).text = LocalizedString.getString(key);
+	}
+
+	// Moves parts into the window or balloon that holds them, so they hide with it as in the scene.
+	static void inside(GameObject window, params Component[] parts) {
+		foreach (var part in parts) {
+			part.transform.SetParent(window.transform);
+		}
 	}
 
 	static GameObject child(Transform parent, string name) {

@@ -108,6 +108,8 @@ namespace Game.Tests {
 			Assert.Contains("currentbBestProgress_txt: Best: 8%", output);
 			Assert.Contains("life_txt: 9", output);
 			Assert.Contains("retryCount_txt: 2nd try", output);
+			// With 500 coins the first miss keeps the ad balloon at scale zero: its buttons are not there.
+			Assert.DoesNotContain("[playAd_btn]", output);
 			Assert.Contains("progress_txt: 8%", output.Substring(output.LastIndexOf("== scene title")));
 			player.write("playerprefs.json", "{\"ints\":{\"life\":1,\"shouldShowIntro\":0}}");
 			Assert.Contains("== scene noLife", player.run("wait 1", "click stage_btn1", "wait 1.5", "click jump_btn", "wait 5", "click retry_btn", "wait 1", "show"));
@@ -150,17 +152,22 @@ namespace Game.Tests {
 		public void noLivesCoinsAndTheStore() {
 			var player = new HostPlayer();
 			player.write("playerprefs.json", "{\"ints\":{\"life\":0}}");
-			var output = player.run(with(HostPlayer.toTitle, "click stage_btn1", "wait 1", "show", "click useCoin_btn", "wait 3", "show"));
+			var output = player.run(with(HostPlayer.toTitle, "click stage_btn1", "wait 1", "show", "click howToGetCoin_btn", "wait 1", "show", "click giftCoin_btn",
+				"click closeHowToGetCoinWindow_btn", "wait 1", "click useCoin_btn", "wait 3", "show"));
 			Assert.Contains("== scene noLife", output);
+			// The first gift is an hour away: the open how-to window does not offer it.
+			Assert.Contains("[closeHowToGetCoinWindow_btn]", output);
+			Assert.DoesNotContain("[giftCoin_btn]", output);
 			Assert.Contains("\"coin\":400", player.read("playerprefs.json"));
 			Assert.Contains("\"life\":10", player.read("playerprefs.json"));
 			var past = System.DateTime.Now.AddHours(-2).ToBinary();
 			player.write("playerprefs.json", "{\"ints\":{\"life\":0,\"coin\":50,\"shouldShowIntro\":0},\"strings\":{\"giftCoin_nextGiftAt\":\"" + past + "\"}}");
-			output = player.run("wait 1", "click stage_btn1", "wait 1", "click useCoin_btn", "wait 1", "show", "click positive_btn", "wait 1",
-				"click giftCoin_btn", "wait 4", "click buyCoin_btn", "wait 1", "show", "click positive_btn", "wait 1", "click playAd_btn", "wait 4");
+			// The due gift is tapped first with the how-to window closed, where it is not to be had.
+			output = player.run("wait 1", "click stage_btn1", "wait 1", "click giftCoin_btn", "click useCoin_btn", "wait 1", "show", "click positive_btn", "wait 1",
+				"click giftCoin_btn", "wait 4", "click closeHowToGetCoinWindow_btn", "wait 1", "click buyCoin_btn", "wait 1", "show", "click positive_btn", "wait 1", "click playAd_btn", "wait 4");
 			Assert.Contains("body_txt: You don't have enough coins.", output);
 			Assert.Contains("header_txt: Purchase failed", output);
-			// 50, the gift of 30 and the rewarded ad's 20.
+			// 50, the gift of 30 (once) and the rewarded ad's 20.
 			Assert.Contains("\"coin\":100", player.read("playerprefs.json"));
 		}
 
