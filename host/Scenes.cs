@@ -109,6 +109,8 @@ public static class Scenes {
 			button.friendBadge = child(button.transform, "friendBadge");
 			button.friendCount_txt = add<Text>("friendCount_txt", button.friendBadge.transform);
 		}
+		wire(selector);
+		selector.comingSoon_txt.text = LocalizedString.getString("COMING_SOON");
 		shared<SettingsCanvas>("settingsCanvas");
 		var controller = add<TitleController>("TitleController");
 		wire(controller);

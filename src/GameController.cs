@@ -389,7 +389,7 @@ public class GameController : MonoBehaviour
 
 		var eventName_str = "miss";
 		var dict = new Dictionary<string, object>();
-		dict.Add("progress", Mathf.FloorToInt(player.getProgressRatio()));
+		dict.Add("progress", player.getProgressRatioInInt());
 		dict.Add("alreadyCleared", stageModel.isCleared);
 		dict.Add("position", stageModel.progressBrickPosition);
 		dict.Add("line", stageModel.progressBrickLine);

@@ -124,7 +124,7 @@ public class GameTimeIndicator : MonoBehaviour
         }
 
         // Keeps the first two digits of the milliseconds, e.g. 456 ms shows "45".
-        time2_txt.text = ms.ToString("D2").Substring(0, 2);
+        time2_txt.text = ms.ToString("D3").Substring(0, 2);
 
         lastFrameSec = s;
     }

@@ -62,8 +62,8 @@ public class Stage : MonoBehaviour {
 		
 		applyBestScorePosition(stageId);
 
-		line0.createStage(stageData[0], brick_prefab);
 		line1.createStage(stageData[1], brick_prefab);
+		line0.createStage(stageData[0], brick_prefab);
 		line2.createStage(stageData[2], brick_prefab);
 	}
 	

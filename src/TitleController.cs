@@ -30,7 +30,8 @@ public class TitleController : MonoBehaviour {
 	}
 
 	void Update () {
-		if (Input.GetKeyUp (KeyCode.Escape)) {
+		// With settings open, the back key closes them alone (SettingsCanvas.Update).
+		if (Input.GetKeyUp (KeyCode.Escape) && !settingsCanvas.gameObject.activeSelf) {
 			Utils.quitApplication ();
 		}
 	}
@@ -42,6 +43,11 @@ public class TitleController : MonoBehaviour {
 	void onClickStage (int stageId) {
 		// The selector makes only a playable stage the last selected one.
 		if (stageId != Main.lastSelectedStageId) {
+			return;
+		}
+		// An opened stage whose data is not made yet.
+		if (Stage.getStageData (stageId) == null) {
+			stageSelector.comingSoon_txt.gameObject.SetActive (true);
 			return;
 		}
 		if (!appDelegate.hasEternalLife () && LifeModel.getCurrentValue () == 0) {

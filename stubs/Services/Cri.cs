@@ -1,4 +1,4 @@
-// Stand-in for the CRI ADX2 sound middleware (no sound device here): a cue is kept and logged, and
+// Stand-in for the CRI ADX2 sound middleware (no sound device here): a played cue is logged, and
 // the latency estimator finishes at once with a latency of 0 ms.
 using UnityEngine;
 

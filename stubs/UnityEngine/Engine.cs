@@ -22,7 +22,7 @@ namespace UnityEngine {
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-		static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> loads = new List<(string, LoadSceneMode, AsyncOperation)>();
+		static readonly List<(string name, LoadSceneMode mode)> loads = new List<(string, LoadSceneMode)>();
 		static readonly List<string> unloads = new List<string>();
 		static readonly List<Object> doomed = new List<Object>();
 		internal static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
@@ -41,8 +41,23 @@ namespace UnityEngine {
 		public static void Frame() {
 			lock (gate) {
 				if (mainThread != null) throw new InvalidOperationException("Engine.Frame cannot run inside a frame");
+				Pace();
 				OnMain(FrameBody);
 			}
+		}
+
+		// The game times a clear with DateTime.Now, as on a phone whose frames take their real time: a frame
+		// starts no sooner than 1/60 s after the one before, kept by a Stopwatch so sleeping adds no drift.
+		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		static long lastFrameTicks = long.MinValue / 2;
+
+		static void Pace() {
+			long due = lastFrameTicks + System.Diagnostics.Stopwatch.Frequency / 60;
+			long now;
+			while ((now = clock.ElapsedTicks) < due) {
+				if (due - now > System.Diagnostics.Stopwatch.Frequency / 500) Thread.Sleep(1); else Thread.Yield();
+			}
+			lastFrameTicks = now;
 		}
 
 		public static void Run(float seconds) {
@@ -96,7 +111,7 @@ namespace UnityEngine {
 			AudioSource.Tick(Time.unscaledDeltaTime);
 			var pending = loads.ToArray();
 			loads.Clear();
-			foreach (var l in pending) Load(l.name, l.mode, l.op);
+			foreach (var l in pending) Load(l.name, l.mode);
 			scheduler.RunQueued();
 
 			foreach (var mb in behaviours.ToArray()) {
@@ -143,10 +158,10 @@ namespace UnityEngine {
 
 		// Scenes
 
-		internal static void QueueLoad(string name, LoadSceneMode mode, AsyncOperation op) { loads.Add((name, mode, op)); }
+		internal static void QueueLoad(string name, LoadSceneMode mode) { loads.Add((name, mode)); }
 		internal static void QueueUnload(string name) { unloads.Add(name); }
 
-		static void Load(string name, LoadSceneMode mode, AsyncOperation op) {
+		static void Load(string name, LoadSceneMode mode) {
 			if (!builders.TryGetValue(name, out var build)) {
 				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been registered (Engine.RegisterScene)");
 			} else {
@@ -388,12 +403,11 @@ namespace UnityEngine.SceneManagement {
 		public static int sceneCount { get { return Engine.loaded.Count; } }
 		public static Scene GetSceneAt(int index) { return new Scene(Engine.loaded[index]); }
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.QueueLoad(sceneName, mode, null); }
+		public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.QueueLoad(sceneName, mode); }
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
-			var op = new AsyncOperation();
-			Engine.QueueLoad(sceneName, mode, op);
-			return op;
+			Engine.QueueLoad(sceneName, mode);
+			return new AsyncOperation();
 		}
 		public static bool UnloadScene(string sceneName) {
 			Engine.QueueUnload(sceneName);

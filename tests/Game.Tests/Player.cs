@@ -27,12 +27,7 @@ namespace Game.Tests {
 			using (var process = Process.Start(start)) {
 				var output = process.StandardOutput.ReadToEndAsync();
 				foreach (var command in commands) {
-					// "sleep MS" is the player's own pause in real time, for the host's web requests.
-					if (command.StartsWith("sleep ")) {
-						System.Threading.Thread.Sleep(int.Parse(command.Substring(6)));
-					} else {
-						process.StandardInput.WriteLine(command);
-					}
+					process.StandardInput.WriteLine(command);
 				}
 				process.StandardInput.Close();
 				process.WaitForExit();
@@ -61,12 +56,16 @@ namespace Game.Tests {
 
 		/// <summary>
 		/// The taps that clear a stage's data: the first tap starts the music, then one tap just
-		/// after the beat that lands on the brick before each hole or wall, then the wait to the goal.
+		/// after the beat that lands on the brick before each hole or wall, and before the first
+		/// flat stretches as many voluntary leaps as asked, then the wait to the goal.
 		/// </summary>
-		public static string[] clear(string stageData) {
+		public static string[] clear(string stageData, int leaps = 0) {
 			var lanes = stageData.Split('\n').Take(3).Select(row => row.Split(',')).ToArray();
 			int height(int lane, int position) {
 				return lanes[lane][position][0] - '0';
+			}
+			bool flat(int lane, int position) {
+				return Enumerable.Range(position, 3).All(at => lanes[lane][at].Length == 1 && height(lane, at) == height(lane, position));
 			}
 			var commands = new List<string> { "click jump_btn" };
 			int frame = 1, lane = 1, position = 2, beat = 1;
@@ -75,13 +74,16 @@ namespace Game.Tests {
 				int next = position + 1;
 				if (entry.Contains('r') || entry.Contains('f')) {
 					lane += entry.Contains('r') ? -1 : 1;
-				} else if (height(lane, next) == 0 || height(lane, next) > height(lane, position)) {
+				} else if (height(lane, next) == 0 || height(lane, next) > height(lane, position) || (leaps > 0 && flat(lane, position))) {
 					// Two frames after the beat: within the perfect timing, and a late jump.
 					int tapFrame = beat * 30 + 2;
 					commands.Add("wait " + ((tapFrame - frame) / 60.0).ToString(CultureInfo.InvariantCulture));
 					commands.Add("click jump_btn");
 					frame = tapFrame + 1;
 					if (height(lane, next) == 0) {
+						next++;
+					} else if (height(lane, next) == height(lane, position)) {
+						leaps--;
 						next++;
 					}
 				}

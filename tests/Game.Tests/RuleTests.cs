@@ -15,8 +15,14 @@ namespace Game.Tests {
 	/// The host, started once in the test process on a data folder of its own, left at the intro.
 	/// </summary>
 	public sealed class StartedGame {
-		public StartedGame() {
+		// The game reads its data folder once (DataBase.SavePath), and the job tests touch DataBase
+		// side by side with these, so the folder is set before any test runs.
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void setDataFolder() {
 			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory("game-rules").FullName);
+		}
+
+		public StartedGame() {
 			Program.start();
 			Program.run("wait 1");
 		}
@@ -100,11 +106,11 @@ namespace Game.Tests {
 
 		[Fact]
 		public void medalTimesAreInclusiveFromGoldDown() {
-			Assert.Equal(TimeSpan.FromSeconds(70), TimeAttackIndex.getIndexes(1)[1]);
-			Assert.Equal(Medal.GOLD, TimeAttackIndex.checkMedal(1, TimeSpan.FromSeconds(60)));
-			Assert.Equal(Medal.SILVER, TimeAttackIndex.checkMedal(1, TimeSpan.FromSeconds(60.01)));
-			Assert.Equal(Medal.BRONZE, TimeAttackIndex.checkMedal(1, TimeSpan.FromSeconds(90)));
-			Assert.Equal(Medal.NONE, TimeAttackIndex.checkMedal(1, TimeSpan.FromSeconds(90.01)));
+			Assert.Equal(TimeSpan.FromMilliseconds(57400), TimeAttackIndex.getIndexes(1)[1]);
+			Assert.Equal(Medal.GOLD, TimeAttackIndex.checkMedal(1, TimeSpan.FromMilliseconds(56300)));
+			Assert.Equal(Medal.SILVER, TimeAttackIndex.checkMedal(1, TimeSpan.FromMilliseconds(56310)));
+			Assert.Equal(Medal.BRONZE, TimeAttackIndex.checkMedal(1, TimeSpan.FromMilliseconds(58750)));
+			Assert.Equal(Medal.NONE, TimeAttackIndex.checkMedal(1, TimeSpan.FromMilliseconds(58760)));
 		}
 
 		[Fact]
