@@ -57,9 +57,6 @@ namespace UnityEngine {
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
 		public static Vector2 one { get { return new Vector2(1, 1); } }
-		public bool Equals(Vector2 o) { return x.Equals(o.x) && y.Equals(o.y); }
-		public override bool Equals(object o) { return o is Vector2 v && Equals(v); }
-		public override int GetHashCode() { return HashCode.Combine(x, y); }
 	}
 
 	public struct Vector3 {
@@ -74,9 +71,6 @@ namespace UnityEngine {
 		public static Vector3 operator *(float d, Vector3 a) { return a * d; }
 		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 		public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
-		public bool Equals(Vector3 o) { return x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z); }
-		public override bool Equals(object o) { return o is Vector3 v && Equals(v); }
-		public override int GetHashCode() { return HashCode.Combine(x, y, z); }
 	}
 
 	public struct Quaternion {
@@ -128,9 +122,6 @@ namespace UnityEngine {
 			var t = 2 * Vector3.Cross(u, v);
 			return v + q.w * t + Vector3.Cross(u, t);
 		}
-		public bool Equals(Quaternion o) { return x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w); }
-		public override bool Equals(object o) { return o is Quaternion q && Equals(q); }
-		public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
 	}
 
 	public struct Color {
@@ -156,10 +147,6 @@ namespace UnityEngine {
 				default: return new Color(v, p, q);
 			}
 		}
-
-		public bool Equals(Color o) { return r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a); }
-		public override bool Equals(object o) { return o is Color c && Equals(c); }
-		public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
 	}
 
 	public struct Color32 {
