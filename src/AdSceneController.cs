@@ -62,9 +62,13 @@ public class AdSceneController : MonoBehaviour {
 
 	void onAppLovinEventReceived(string evt){
 		print (evt);
-		// Completion waits for the interstitial to be hidden.
-		if (evt == "HIDDENINTER" && _onCompletedAction != null) {
-			_onCompletedAction ();
+		// Completion waits for the interstitial to be hidden; the dialog closes only then, as it
+		// is the object that receives this event.
+		if (evt == "HIDDENINTER") {
+			close ();
+			if (_onCompletedAction != null) {
+				_onCompletedAction ();
+			}
 		}
 	}
 
@@ -83,8 +87,6 @@ public class AdSceneController : MonoBehaviour {
 		gameObject.name = guid;
 		AppLovin.SetUnityAdListener (gameObject.name);
 		AppLovin.ShowInterstitial ();
-
-		close ();
 	}
 
 	void onCancelButtonTap(){

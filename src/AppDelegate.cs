@@ -78,6 +78,9 @@ public class AppDelegate : MonoBehaviour, IStoreListener
 		reloadFacebookFriendsScores();
 
 		// Android向け。ネイティブ通知を表示する
+		if (Application.platform != RuntimePlatform.Android) {
+			return;
+		}
 		AndroidJavaClass parseUnityHelperClass = new AndroidJavaClass("com.parse.ParsePushUnityHelper");
 		AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");

@@ -101,6 +101,11 @@ public class Brick : MonoBehaviour {
 
 
 	protected void OnBecameVisible () {
+		// OnBecameInvisible removes the beat listener, so it is added back on each appearance.
+		if (this.gameController != null) {
+			this.gameController.musicController.onBeatChangedEvent.AddListener(onBeatChanged);
+		}
+
 		if (this.isInitialized) {
 			return;
 		}
@@ -123,10 +128,6 @@ public class Brick : MonoBehaviour {
 
 		if (this.type == BrickType.GOAL) {
 			this.goal_particle.gameObject.SetActive(true);
-		}
-
-		if (this.gameController != null) {
-			this.gameController.musicController.onBeatChangedEvent.AddListener(onBeatChanged);
 		}
 
 		if (this.isBestScorePosition) {

@@ -35,10 +35,12 @@ public class ClearRatioView : MonoBehaviour
 			this.fill_img.fillAmount = 0;
 
 			this.fill_img.DOFillAmount(amount,0.5f).SetDelay(0.5f).SetEase(Ease.OutSine).OnComplete(()=> {
+				// Update stops with the flag, so the label is set to the final percent here.
+				shouldAnimation = false;
+				this.updateLabel(this.percent);
 				if (this.percent > 0) {
 					this.audioSource.pitch += 0.2f;
 					this.audioSource.Play();
-					shouldAnimation = false;
 
 
 				}

@@ -106,13 +106,15 @@ public class CoinIncreaseSceneController : MonoBehaviour
         sequence.OnComplete(() =>
         {
             CoinModel.increment(coinMultiplier, false);
-            Destroy(coin);
+            Destroy(coin.gameObject);
 
             completeCount++;
 
             // Must match the spawn count in spawnLoop(), or close() never runs.
             if (completeCount == _increaseCoinValue / coinMultiplier)
             {
+                // An odd amount of 100 or more leaves one coin that no flying coin carries.
+                CoinModel.increment(_increaseCoinValue % coinMultiplier, false);
                 CoinModel.save();
                 close();
             }

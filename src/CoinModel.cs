@@ -3,6 +3,8 @@ using DG.Tweening;
 
 public class CoinModel : MonoBehaviour {
 
+    static Tween useTween;
+
 	public static void save () {
 		PlayerPrefs.Save ();
 	}
@@ -11,17 +13,19 @@ public class CoinModel : MonoBehaviour {
     /// Returns false with no change if value exceeds the balance. Otherwise it returns at once
     /// while the stored count runs down over 0.5 s. Rounding up keeps every stored step at or above
     /// the target, e.g. 500 to 400 stores 450 at the midpoint. It is saved to disk only when the
-    /// tween completes.
+    /// tween completes. A running tween is completed first, so that a change made meanwhile is not
+    /// overwritten by it.
     /// </summary>
     public static bool use(int value)
     {
+        if (useTween != null) useTween.Complete();
         var current = getCurrentValue();
         if (current < value) {
             return false;
         }
 
         var next = current - value;
-        DOTween.To(x => {
+        useTween = DOTween.To(x => {
             int intValue = Mathf.CeilToInt(x);
             PlayerPrefs.SetInt("coin", intValue);
         }, current, next, 0.5f).SetEase(Ease.Linear).OnComplete(() => {
@@ -35,6 +39,7 @@ public class CoinModel : MonoBehaviour {
     /// </summary>
     public static void increment(int value = 1, bool save = true)
     {
+        if (useTween != null) useTween.Complete();
         var val = getCurrentValue();
         PlayerPrefs.SetInt("coin", val + value);
         if (save) {

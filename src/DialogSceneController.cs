@@ -114,6 +114,9 @@ public class DialogSceneController : MonoBehaviour
 
     void close()
     {
+        // A second tap during the fade-out would run the action and the unload again.
+        positive_btn.interactable = false;
+        if (negative_btn != null) negative_btn.interactable = false;
         window.transform.DOScale(new Vector3(0.8f, 0.8f, 0.8f), 0.25f);
         // The unload waits for the fade so the dialog disappears visibly. The scale tween runs
         // alongside it over the same 0.25 s.

@@ -46,6 +46,11 @@ public class FacebookUtils {
             query = "/me?access_token=" + ParseFacebookUtils.AccessToken;
         }
         FB.API(query, Facebook.Unity.HttpMethod.GET, (result) => {
+            // A failed request may carry no JSON; the caller takes null as no name.
+            if (result.Error != null) {
+                callback(null);
+                return;
+            }
             FacebookUser fbuser = JsonUtility.FromJson<FacebookUser>(result.RawResult);
             myName = fbuser.name;
             callback(myName);
@@ -120,12 +125,26 @@ public class FacebookUtils {
 
         Debug.Log("Facebook友達のスコアのロードを開始します");
         getFacebookFriendList(fbFriends => {
+            // An error response has no friend list.
+            if (fbFriends == null) {
+                if (callback != null) {
+                    callback(false);
+                }
+                return;
+            }
             Debug.Log("ロードしたFB友だちのIDでParseUserを検索します");
             var ids = fbFriends.Select(x => x.id).ToList();
             
             // A single query matches all friend IDs at once rather than one lookup per friend.
             var query = new ParseQuery<RemoteUser>().WhereContainedIn("facebookId", ids);
             query.FindAsync().OnMainThread().ContinueWith(t => {
+                if (t.IsFaulted) {
+                    Debug.LogWarning("Facebook友達のスコアのロードに失敗しました");
+                    if (callback != null) {
+                        callback(false);
+                    }
+                    return;
+                }
                 // The list is replaced whole on each reload.
                 friendUsers = t.Result.ToList();
                 Debug.Log("Facebook友達のスコアのロードが完了しました");

@@ -243,6 +243,12 @@ public class GameController : MonoBehaviour
 	    }
 	  }
 
+	  if (csvUrl_str == null) {
+	    retryCount_txt.text = targetName + " のシートが見つかりません";
+	    reloadStageData_btn.gameObject.SetActive(true);
+	    yield break;
+	  }
+
 	  retryCount_txt.text = "ステージデータの読み込みを開始します...";
 
 	  www = new WWW(csvUrl_str);
@@ -618,7 +624,11 @@ public class GameController : MonoBehaviour
 		user.reachedPosition = player.getProgress();
 		user.reachedLine = player.currentLineNumber;
 
-		user.SaveAsync().ContinueWith (delegate {
+		user.SaveAsync().ContinueWith (t => {
+			if (t.IsFaulted) {
+				Debug.LogError("Parseへの進捗データの保存に失敗しました");
+				return;
+			}
 			print("Parseに進捗データを保存しました");
 		});
 	}

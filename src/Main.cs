@@ -88,6 +88,11 @@ public class Main : MonoBehaviour {
 		var query = ParseObject.GetQuery ( "StageStatics" );
 		query = query.OrderByDescending ( "createdAt" );
 		query.FirstAsync ().ContinueWith(t => {
+			// Without a result the statistics stay null, and the opening shows no clear ratio.
+			if ( t.IsFaulted ) {
+				Debug.LogWarning ( "StageStatics の取得に失敗しました" );
+				return;
+			}
 			var stat = t.Result;
 			stageStatics = stat;
 		});

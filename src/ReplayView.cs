@@ -205,7 +205,12 @@ public class ReplayView : MonoBehaviour {
 
 	void share() {
 		print ( createTweetBody());
-		ShareForAndroid ();
+		// The Java calls are Android's; iOS has its own share routine.
+		if ( Application.platform == RuntimePlatform.IPhonePlayer ) {
+			ShareForIOS ();
+		} else {
+			ShareForAndroid ();
+		}
 	}
 
 	void ShareForIOS() {
@@ -244,6 +249,8 @@ public class ReplayView : MonoBehaviour {
 			print ( "スクリーンショットを添付します。" + Application.persistentDataPath + "/screenshot.png" );
 			AndroidJavaClass urifile = new AndroidJavaClass( "android.net.Uri" );
 			AndroidJavaObject fileobject = new AndroidJavaObject( "java.io.File", Application.persistentDataPath + "/screenshot.png" );
+			// With the image attached, the intent declares an image so that image apps take it.
+			intentObject.Call<AndroidJavaObject>("setType", "image/png");
 			intentObject.Call<AndroidJavaObject>("putExtra", "android.intent.extra.STREAM", urifile.CallStatic<AndroidJavaObject>( "fromFile", fileobject ) );
 		}
 		AndroidJavaObject createdIntentObj = intentObject.CallStatic<AndroidJavaObject>("createChooser", intentObject, string.Empty);

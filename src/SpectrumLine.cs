@@ -9,7 +9,7 @@ public class SpectrumLine : MonoBehaviour {
 	float[] spectrum = new float[64];
 
 	void Start() {
-		audioSource = null;
+		audioSource = GetComponent<AudioSource>();
 	}
 	
 	/// <summary>

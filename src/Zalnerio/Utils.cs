@@ -81,7 +81,7 @@ namespace Zalnerio {
 				AndroidJavaObject unityString = intentClass.GetStatic<AndroidJavaObject> ("currentActivity");
 				
 				AndroidJavaObject intentObject = new AndroidJavaObject ("android.content.Intent");
-				intentObject.Call<AndroidJavaObject> ("setType", "text/plain");
+				intentObject.Call<AndroidJavaObject> ("setType", "image/png");
 
 				intentObject.Call<AndroidJavaObject> ("setAction", "android.intent.action.SEND");
 				
@@ -99,6 +99,8 @@ namespace Zalnerio {
 
 				intentObject.Dispose();
 				unityString.Dispose();
+				// The share reads the file, so the texture is not needed.
+				Destroy (tex);
 
 				if (callback != null)
 					callback ();
@@ -231,12 +233,14 @@ namespace Zalnerio {
 		}
 
 		IEnumerator takeScreenShotLoop(Action<Texture2D, byte[]> callback) {
-			Application.CaptureScreenshot("screenshot.png");
 			string imagePath = Application.persistentDataPath + "/screenshot.png";
 			// In the editor the capture is written relative to the project folder.
 			if (Application.isEditor) {
 				imagePath = "screenshot.png";
 			}
+			// The earlier capture is removed first, or the wait below would pass on it at once.
+			File.Delete(imagePath);
+			Application.CaptureScreenshot("screenshot.png");
 
 			// ファイルが保存されるまで待つ
 			while (File.Exists(imagePath) == false) {

@@ -1,8 +1,11 @@
 // Stand-in for the AppLovin ads SDK (no ad network here): an ad is ready once loaded, and showing
-// one reports back at once to the listener GameObject's onAppLovinEventReceived, as the SDK does.
+// one reports back to the listener GameObject's onAppLovinEventReceived, as the SDK does.
 //
-// A rewarded ad approves RewardAmount coins: "REWARDAPPROVEDINFO|20". An interstitial reports
-// "HIDDENINTER" when it closes and the next one is preloaded.
+// A rewarded ad approves RewardAmount coins at once: "REWARDAPPROVEDINFO|20". An interstitial is
+// closed a second after it shows: it reports "HIDDENINTER" on the main thread, and the next one
+// is preloaded.
+using System.Threading.Tasks;
+
 public static class AppLovin {
 	public const int RewardAmount = 20;
 
@@ -33,8 +36,11 @@ public static class AppLovin {
 		}
 		UnityEngine.Debug.Log("AppLovin: showing an interstitial");
 		interstitialLoaded = false;
-		send("HIDDENINTER");
-		preloadInterstitial();
+		// Shown from a frame, so the continuation waits for a later frame on the main thread.
+		Task.Delay(1000).ContinueWith(_ => {
+			send("HIDDENINTER");
+			preloadInterstitial();
+		}, TaskScheduler.Current);
 	}
 
 	public static void ShowRewardedInterstitial() {

@@ -46,18 +46,20 @@ namespace UnityEngine {
 			}
 		}
 
-		// The game times a clear with DateTime.Now, as on a phone whose frames take their real time: a frame
-		// starts no sooner than 1/60 s after the one before, kept by a Stopwatch so sleeping adds no drift.
+		// The game times a clear with DateTime.Now, as on a phone whose frames take their real time: frames
+		// start 1/60 s apart on a Stopwatch, and the next few make up for a late one (on a busy machine), so
+		// the clock keeps to the game time. A longer gap, such as waiting for a typed command, is not made up.
 		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		static long lastFrameTicks = long.MinValue / 2;
 
 		static void Pace() {
-			long due = lastFrameTicks + System.Diagnostics.Stopwatch.Frequency / 60;
+			long period = System.Diagnostics.Stopwatch.Frequency / 60;
+			long due = lastFrameTicks + period;
 			long now;
 			while ((now = clock.ElapsedTicks) < due) {
 				if (due - now > System.Diagnostics.Stopwatch.Frequency / 500) Thread.Sleep(1); else Thread.Yield();
 			}
-			lastFrameTicks = now;
+			lastFrameTicks = now - due < 4 * period ? due : now;
 		}
 
 		public static void Run(float seconds) {

@@ -131,19 +131,22 @@ namespace Game.Tests {
 			var player = new HostPlayer();
 			player.write("playerprefs.json", "{\"ints\":{\"life\":0}}");
 			var output = player.run(with(HostPlayer.toTitle, "click stage_btn1", "wait 1", "show", "click howToGetCoin_btn", "wait 1", "show", "click giftCoin_btn",
-				"click closeHowToGetCoinWindow_btn", "wait 1", "click useCoin_btn", "wait 3", "show"));
+				"click closeHowToGetCoinWindow_btn", "wait 1", "click useCoin_btn", "click useCoin_btn", "wait 3", "show"));
 			Assert.Contains("== scene noLife", output);
 			// The first gift is an hour away: the open how-to window does not offer it.
 			Assert.Contains("[closeHowToGetCoinWindow_btn]", output);
 			Assert.DoesNotContain("[giftCoin_btn]", output);
-			Assert.Contains("\"coin\":400", player.read("playerprefs.json"));
-			Assert.Contains("\"life\":10", player.read("playerprefs.json"));
+			// A double tap refills twice, and pays for both.
+			Assert.Contains("\"coin\":300", player.read("playerprefs.json"));
+			Assert.Contains("\"life\":20", player.read("playerprefs.json"));
 			var past = System.DateTime.Now.AddHours(-2).ToBinary();
 			player.write("playerprefs.json", "{\"ints\":{\"life\":0,\"coin\":50,\"shouldShowIntro\":0},\"strings\":{\"giftCoin_nextGiftAt\":\"" + past + "\"}}");
 			// The due gift is tapped first with the how-to window closed, where it is not to be had.
-			output = player.run("wait 1", "click stage_btn1", "wait 1", "click giftCoin_btn", "click useCoin_btn", "wait 1", "show", "click positive_btn", "wait 1",
+			output = player.run("wait 1", "click stage_btn1", "wait 1", "click giftCoin_btn", "click useCoin_btn", "wait 1", "show", "click positive_btn", "click positive_btn", "wait 1",
 				"click giftCoin_btn", "wait 4", "click closeHowToGetCoinWindow_btn", "wait 1", "click buyCoin_btn", "wait 1", "show", "click positive_btn", "wait 1", "click playAd_btn", "wait 4");
 			Assert.Contains("body_txt: You don't have enough coins.", output);
+			// The dialog's OK counts once: a second tap during its fade-out finds no button to run it again.
+			Assert.Contains("no active button positive_btn", output);
 			Assert.Contains("header_txt: Purchase failed", output);
 			// 50, the gift of 30 (once) and the rewarded ad's 20.
 			Assert.Contains("\"coin\":100", player.read("playerprefs.json"));
@@ -209,11 +212,13 @@ namespace Game.Tests {
 			var output = player.run(with(HostPlayer.toStage(1), "click jump_btn", "wait 6", "click share_btn", "wait 1"));
 			Assert.Contains("putExtra(android.intent.extra.TEXT, I made it 8% of the way through Stage 1!", output);
 			Assert.Contains("#StepsStage1", output);
+			Assert.Contains("AndroidJavaObject(android.content.Intent).setType(image/png)", output);
 			Assert.Contains("startActivity", output);
 			saveStages(player, 1, 0, 49);
 			output = player.run("wait 1", "click stage_btn1", "wait 1.5", "click jump_btn", "wait 6", "show", "click share_btn", "wait 2");
 			Assert.Contains("== scene shareRetryCount", output);
 			Assert.Contains("putExtra(android.intent.extra.TEXT, I've retried Stage 1 50 times", output);
+			Assert.Contains("AndroidJavaObject(android.content.Intent).setType(image/png)", output);
 		}
 	}
 
@@ -286,6 +291,9 @@ namespace Game.Tests {
 				var parse = player.read("parse.json");
 				Assert.Contains("\"message\": \"PASSED\"", parse);
 				Assert.Contains("\"reachedPosition\": 24", parse);
+				// Signed out of Facebook on this phone, the friends request fails while the Parse user stays linked.
+				player.environment.Remove("FACEBOOK_ACCOUNT");
+				Assert.DoesNotContain("Exception", player.run("wait 1", "click stage_btn1", "wait 1.5"));
 			}
 		}
 
