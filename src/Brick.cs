@@ -206,10 +206,10 @@ public class Brick : MonoBehaviour {
 
 		this.barRenderer.material.color = steppedColor;
 
-		var speed = UnityEngine.Random.Range (10, 50);
+		var scaleY = UnityEngine.Random.Range (10, 50);
 
 	
-		this.bar.transform.DOScaleY(speed, speed / 30f).SetEase(Ease.OutExpo).SetDelay(delay);
+		this.bar.transform.DOScaleY(scaleY, scaleY / 30f).SetEase(Ease.OutExpo).SetDelay(delay);
 
 	}
 

@@ -15,7 +15,7 @@ public class CSVReader : MonoBehaviour {
 		List <List<string>> values = new List<List<string>> ();
 		int pos = 0;
 		int end = file_contents.Length;
-		int fieldCount =0;
+		int recordCount =0;
 		List<string> record  = new List<string>();
 		StringBuilder token = new StringBuilder(string.Empty);
 
@@ -27,7 +27,7 @@ public class CSVReader : MonoBehaviour {
 			switch (c) {
 			case quotation:
 				if (!quoted) {
-					quoted = true;  // Opend quotation.
+					quoted = true;  // Opened quotation.
 				} else {
 					// A closing quote as the last character also ends the field and the record.
 					if (pos == end) {
@@ -58,7 +58,7 @@ public class CSVReader : MonoBehaviour {
 					if (c == lf || pos == end) {
 						values.Add (record);
 						record = new List<string> ();
-						fieldCount++;
+						recordCount++;
 					}
 				}
 			}break;

@@ -47,13 +47,13 @@ public class EveryplayShareGuideSceneController : MonoBehaviour
 
     void Start()
     {
-        screen_btn.onClick.AddListener(onStageButtonTap);
+        // Tapping anywhere on the overlay dismisses it.
+        screen_btn.onClick.AddListener(onScreenButtonTap);
 
         // 1000 loops stand in for an endless back-and-forth nudge of the arrow.
         arrow.transform.DOLocalMoveX(-450.0f, 0.5f).SetLoops(1000);
 
 
-        // Tapping anywhere on the overlay dismisses it.
         gameObject.SetActive(true);
 
         canvasGroup.alpha = 0.0f;
@@ -70,7 +70,7 @@ public class EveryplayShareGuideSceneController : MonoBehaviour
     }
 
 
-    void onStageButtonTap()
+    void onScreenButtonTap()
     {
         hide();
     }

@@ -68,8 +68,8 @@ public class GameMissSceneController : MonoBehaviour {
 
 		if (gameController != null) {
 			var ratio = Zalnerio.Utils.percentString (gameController.player.getProgressRatio ());
-			var ratioId = Zalnerio.Utils.getSpreadsheetRowId (gameController.player.getProgress ());
-			progress_txt.text = string.Format ("{0}<size=40><color=#ffffff88>({1})</color></size>", ratio, ratioId);
+			var columnId = Zalnerio.Utils.getSpreadsheetColumnId (gameController.player.getProgress ());
+			progress_txt.text = string.Format ("{0}<size=40><color=#ffffff88>({1})</color></size>", ratio, columnId);
 
 			currentbBestProgress_txt.text = LocalizedString.getString ("CURRENT_BEST") + ": " + gameController.stageModel.getProgressString ();
 		}

@@ -88,7 +88,7 @@ public class IntroController : MonoBehaviour {
 			// exists.
 			CoinModel.increment(200 , true);
 			Tracker.logReceiveCoin(200, "Facebookログイン完了");
-			FacebookUtils.reloadFacebookFriendsScores ((success2)=>{
+			FacebookUtils.reloadFacebookFriendsScores ((friendsLoaded)=>{
 				gotoTitle();
 			});
 		});

@@ -43,10 +43,10 @@ public class Main : MonoBehaviour {
 		if ( forwardestStage != null ) {
 			lastSelectedStageId = forwardestStage.stageId;
 		}
-		System.DateTime unixTime = new System.DateTime( 1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc );
-		int timeSpan = (int)( System.DateTime.UtcNow - unixTime).TotalSeconds;
+		System.DateTime unixEpoch = new System.DateTime( 1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc );
+		int secondsSinceEpoch = (int)( System.DateTime.UtcNow - unixEpoch).TotalSeconds;
 
-		Amplitude.Instance.setUserProperty("lastLaunchedTime", timeSpan);
+		Amplitude.Instance.setUserProperty("lastLaunchedTime", secondsSinceEpoch);
 		Amplitude.Instance.setUserProperty("lastLaunchedAt", System.DateTime.UtcNow.ToString() );
 
 		loadStageStaticsIfNeeded ();

@@ -80,11 +80,11 @@ public class NoLifeSceneController : MonoBehaviour {
 	 * 購入成功通知
 	 */
     void onPurchaseComplete (string productId) {
-        var callback = DOTween.Sequence ().Append (hideWindow (noLife_window));
+        var sequence = DOTween.Sequence ().Append (hideWindow (noLife_window));
         if (productId.Contains ("coin")) {
             CoinIncreaseSceneController.show (500, "購入");
         } else {
-            callback.AppendCallback (() => { showLifeIndicatorForEternal (); });
+            sequence.AppendCallback (() => { showLifeIndicatorForEternal (); });
         }
     }
 
@@ -125,11 +125,11 @@ public class NoLifeSceneController : MonoBehaviour {
 
     void showLifeIndicatorForEternal () {
         life_txt.text = LifeModel.getCurrentValue ().ToString ();
-        Sequence callback = DOTween.Sequence ()
+        Sequence sequence = DOTween.Sequence ()
             .Append (showWindow (lifeIndicator_window));
         int lastVal = 0;
         float lastPlayTime = Time.time;// 音が再生された時間
-        callback.Append (DOTween.To (f => {
+        sequence.Append (DOTween.To (f => {
             int a = Mathf.CeilToInt (f);
             life_txt.text = a.ToString ();
             if (a != lastVal) {

@@ -25,9 +25,9 @@ public class PlayAdSceneController : MonoBehaviour {
         print ("************ onAppLovinEventReceived evt=" + evt);
         if (evt.Contains ("REWARDAPPROVEDINFO")) {
             // 動画閲覧完了
-            string[] arr = evt.Split ('|');
-            double num = double.Parse (arr [1]);
-            CoinIncreaseSceneController.show ((int)num, "広告閲覧");
+            string[] fields = evt.Split ('|');
+            double amount = double.Parse (fields [1]);
+            CoinIncreaseSceneController.show ((int)amount, "広告閲覧");
             AppLovin.LoadRewardedInterstitial ();
             if (_onCompleteAction != null) _onCompleteAction ();
             close ();

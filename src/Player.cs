@@ -420,7 +420,7 @@ public class Player : MonoBehaviour {
 		if ( nextBrickHeight > currentBrickHeight ) {
 			playUpSound ();
 		} else {
-			playRandomLeapSound ();
+			playNextLeapSound ();
 		}
 	}
 
@@ -433,9 +433,9 @@ public class Player : MonoBehaviour {
 		}
 	}
 
-	void playRandomLeapSound() {
-		int randomValue = leapSoundCount % 8 + 1;
-		audioSource.Play ( "jump" + randomValue );
+	void playNextLeapSound() {
+		int soundNumber = leapSoundCount % 8 + 1;
+		audioSource.Play ( "jump" + soundNumber );
 		leapSoundCount++;
 	}
 

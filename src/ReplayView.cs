@@ -144,7 +144,7 @@ public class ReplayView : MonoBehaviour {
 		}
 		if ( this.shouldShareOnUploadStartDelegate ) {
 			this.shouldShareOnUploadStartDelegate = false;
-			this.hideEverplayUniversal ();
+			this.hideEveryplayUniversal ();
 			this.share ();
 		}
 	}
@@ -164,7 +164,7 @@ public class ReplayView : MonoBehaviour {
 
 	/// Stepsゲーム動画撮影のためのガイドシーンがいるかもしれないため、それを非表示にする。
 	/// 動画については自前で撮るようになったため、現在は「動画」というよりは「ScreenShot」になっている。
-	void hideEverplayUniversal() {
+	void hideEveryplayUniversal() {
 		Everyplay.hide ();
 		EveryplayShareGuideSceneController.dismiss ();
 	}
@@ -231,9 +231,9 @@ public class ReplayView : MonoBehaviour {
 			return true;
 		} else {
 			// 6.0以降なら、パーミッションは Manifest.permission.WRITE_EXTERNAL_STORAGE で確認
-			AndroidJavaClass postActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			AndroidJavaObject ajo = postActivity.GetStatic<AndroidJavaObject>("currentActivity");
-			return ajo.Call<int>("checkSelfPermission", "android.permission.WRITE_EXTERNAL_STORAGE") == 0;
+			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+			AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+			return currentActivity.Call<int>("checkSelfPermission", "android.permission.WRITE_EXTERNAL_STORAGE") == 0;
 		}
 	}
 
@@ -247,11 +247,11 @@ public class ReplayView : MonoBehaviour {
 		intentObject.Call<AndroidJavaObject>("putExtra", "android.intent.extra.TEXT", createTweetBody());
 		if (  this.takeScreenShotCompleted && this.checkWriteExternalStorageGranted()  ) {
 			print ( "スクリーンショットを添付します。" + Application.persistentDataPath + "/screenshot.png" );
-			AndroidJavaClass urifile = new AndroidJavaClass( "android.net.Uri" );
-			AndroidJavaObject fileobject = new AndroidJavaObject( "java.io.File", Application.persistentDataPath + "/screenshot.png" );
+			AndroidJavaClass uriClass = new AndroidJavaClass( "android.net.Uri" );
+			AndroidJavaObject screenshotFile = new AndroidJavaObject( "java.io.File", Application.persistentDataPath + "/screenshot.png" );
 			// With the image attached, the intent declares an image so that image apps take it.
 			intentObject.Call<AndroidJavaObject>("setType", "image/png");
-			intentObject.Call<AndroidJavaObject>("putExtra", "android.intent.extra.STREAM", urifile.CallStatic<AndroidJavaObject>( "fromFile", fileobject ) );
+			intentObject.Call<AndroidJavaObject>("putExtra", "android.intent.extra.STREAM", uriClass.CallStatic<AndroidJavaObject>( "fromFile", screenshotFile ) );
 		}
 		AndroidJavaObject createdIntentObj = intentObject.CallStatic<AndroidJavaObject>("createChooser", intentObject, string.Empty);
 		createdIntentObj.Call<AndroidJavaObject>("putExtra", "android.intent.extra.EXTRA_INITIAL_INTENTS", intentObject);

@@ -186,7 +186,7 @@ public class StageLine : MonoBehaviour {
 		_bricks = new List<Brick>();
 		int length = stage.getStageLength();
 		// Coins are placed only when hasEternalLife is false.
-		bool sns_allGreen = AppDelegate.Instance.hasEternalLife();
+		bool hasEternalLife = AppDelegate.Instance.hasEternalLife();
 		int count = stageData.Length;
 
 		for (int i = 0; i < count - 1; i++) {
@@ -223,7 +223,7 @@ public class StageLine : MonoBehaviour {
 				brick.isBestScorePosition = true;
 			}
 			
-			if (!sns_allGreen) {
+			if (!hasEternalLife) {
 				putCoinIfNeeded(brick, length);
 			}
 

@@ -35,7 +35,7 @@ public class TimeAttackIndex : MonoBehaviour {
 		}
 		string line = lines [stageId - 1];
 		var indexes = line.Split (',');
-		TimeSpan[] medaIndexes = new TimeSpan[3];
+		TimeSpan[] medalIndexes = new TimeSpan[3];
 		// 0メダル=ゴールド、1メダル=シルバー、2メダル=ブロンズ
 		for (int i=0; i<3; ++i) {
 			// Each field reads m:ss.ff. For example, 1:05.25 becomes 1 min 5 s 250 ms, since
@@ -45,11 +45,11 @@ public class TimeAttackIndex : MonoBehaviour {
 			int sec = int.Parse (values [1]);
 			int fragmentSec = int.Parse (values [2]) * 10;
 			var timeSpan = new TimeSpan (0, 0, min, sec, fragmentSec);
-			medaIndexes [i] = timeSpan;
+			medalIndexes [i] = timeSpan;
 		}
 		// Bufferにおいておく
-		indexCaches[stageId-1] = medaIndexes;
-		return medaIndexes;
+		indexCaches[stageId-1] = medalIndexes;
+		return medalIndexes;
 	}
 
 	#region IBView

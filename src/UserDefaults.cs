@@ -131,13 +131,13 @@ public class UserDefaults : MonoBehaviour {
     }
     static bool getBool(string key, bool defaultValue)
     {
-        var defroltint = 0;
+        var defaultInt = 0;
         if (defaultValue) {
-            defroltint = 1;
+            defaultInt = 1;
         }
         // Only a stored 1 reads as true; a stored 2 or -1 reads as false even when the default is
         // true.
-        var val = PlayerPrefs.GetInt(key, defroltint);
+        var val = PlayerPrefs.GetInt(key, defaultInt);
         return val == 1;
     }
 }

@@ -77,8 +77,8 @@ namespace Zalnerio {
 		public static void shareScreenShot(string body, Action callback = null) {
 			// スクショを撮影
 			Instance.takeScreenShot ((tex, bytes) => {
-				AndroidJavaClass intentClass = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
-				AndroidJavaObject unityString = intentClass.GetStatic<AndroidJavaObject> ("currentActivity");
+				AndroidJavaClass unityPlayerClass = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
+				AndroidJavaObject currentActivity = unityPlayerClass.GetStatic<AndroidJavaObject> ("currentActivity");
 				
 				AndroidJavaObject intentObject = new AndroidJavaObject ("android.content.Intent");
 				intentObject.Call<AndroidJavaObject> ("setType", "image/png");
@@ -87,18 +87,18 @@ namespace Zalnerio {
 				
 				intentObject.Call<AndroidJavaObject> ("putExtra", "android.intent.extra.TEXT", body);
 
-				AndroidJavaClass fileClass = new AndroidJavaClass ("android.net.Uri");
+				AndroidJavaClass uriClass = new AndroidJavaClass ("android.net.Uri");
 
 				AndroidJavaObject fileObject = new AndroidJavaObject ("java.io.File", Application.persistentDataPath + "/screenshot.png");
 
-				intentObject.Call<AndroidJavaObject> ("putExtra", "android.intent.extra.STREAM", fileClass.CallStatic<AndroidJavaObject> ("fromFile", fileObject));
+				intentObject.Call<AndroidJavaObject> ("putExtra", "android.intent.extra.STREAM", uriClass.CallStatic<AndroidJavaObject> ("fromFile", fileObject));
 
 				AndroidJavaObject chooser = intentObject.CallStatic<AndroidJavaObject> ("createChooser", intentObject, "");
 				chooser.Call<AndroidJavaObject> ("putExtra", "android.intent.extra.EXTRA_INITIAL_INTENTS", intentObject);
-				unityString.Call ("startActivity", chooser);
+				currentActivity.Call ("startActivity", chooser);
 
 				intentObject.Dispose();
-				unityString.Dispose();
+				currentActivity.Dispose();
 				// The share reads the file, so the texture is not needed.
 				Destroy (tex);
 
@@ -131,14 +131,14 @@ namespace Zalnerio {
 		public static bool checkInternetReachableAndShowDialog() {
 			// 通信ができなかったらアラート表示
 			if (checkInternetReachable () == false) {
-				string title = string.Empty;
+				string message = string.Empty;
 				if (checkLanguageIsJapanese ()) {
-					title = "通信に失敗しました。電波の良い場所でもう一度お試しください。";
+					message = "通信に失敗しました。電波の良い場所でもう一度お試しください。";
 				} else {
-					title = "Could not connect to server. Please try again later in a location with better connectivity.";
+					message = "Could not connect to server. Please try again later in a location with better connectivity.";
 				}
 
-				DialogSceneController.show(null, title, new DialogAction("OK", null), null);
+				DialogSceneController.show(null, message, new DialogAction("OK", null), null);
 				return false;
 			}
 
@@ -275,7 +275,7 @@ namespace Zalnerio {
 		/// <summary>
 		/// Zero-based column letters: 0→"A", 25→"Z", 26→"AA", 701→"ZZ". Valid only for 0..701.
 		/// </summary>
-		public static string getSpreadsheetRowId(int val) {
+		public static string getSpreadsheetColumnId(int val) {
 			int j = 0;
 			string[] alpha = new string[26];
 			for (char i = 'A'; i <= 'Z' ; i++) {
