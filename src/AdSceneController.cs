@@ -81,10 +81,9 @@ public class AdSceneController : MonoBehaviour {
 		track (true);
 
 		// AppLovinのコールバックを受け取るときの対象となるGameObject名を更新
-		string guid = System.Guid.NewGuid().ToString("N");
 		// A unique name ensures AppLovin's callbacks, which target a GameObject by name, reach
 		// only this instance.
-		gameObject.name = guid;
+		gameObject.name = System.Guid.NewGuid().ToString("N");
 		AppLovin.SetUnityAdListener (gameObject.name);
 		AppLovin.ShowInterstitial ();
 	}

@@ -27,7 +27,7 @@ public class AppDelegate : MonoBehaviour, IStoreListener
 			if (mInstance == null)
 			{
 				var obj = new GameObject("AppDelegate");
-				mInstance = obj.AddComponent<AppDelegate>() as AppDelegate;
+				mInstance = obj.AddComponent<AppDelegate>();
 
 				DontDestroyOnLoad(mInstance);
 			}
@@ -120,7 +120,7 @@ public class AppDelegate : MonoBehaviour, IStoreListener
 		FacebookUtils.reloadFacebookFriendsScores((success) => {
 
 			if (success) {
-				UnityEngine.MonoBehaviour.print ("FB友達のスコアのロードが完了しました");
+				print ("FB友達のスコアのロードが完了しました");
 				this.onLoadFacebookFriendsScoresComplete.Invoke();
 
 			}

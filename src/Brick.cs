@@ -115,7 +115,7 @@ public class Brick : MonoBehaviour {
 
 
 		if (this.isLandingPoint) {
-			this.barRenderer.material.color = Utils.createColorFromHSB(50,100, 90);
+			this.barRenderer.material.color = AppColors.yellow;
 		} else {
 			this.barRenderer.material.color = defaultColor;
 		}
@@ -219,7 +219,7 @@ public class Brick : MonoBehaviour {
 	 * PlayerMovement で使用
 	 */
 	public int getActualHeight() {
-		return (this.height) * Stage.baseSpacing;
+		return this.height * Stage.baseSpacing;
 	}
 
 
@@ -401,8 +401,7 @@ public class Brick : MonoBehaviour {
 		this.barContainer.SetActive(true);
 		var DURATION = 0.25f;
 
-		var barHeight = 0;
-		barHeight = this.height * Stage.baseSpacing;
+		var barHeight = this.height * Stage.baseSpacing;
 
 		bar.transform.DOScaleY(barHeight, DURATION).OnComplete(()=> {
 			if (barHeight == 0) {

@@ -69,7 +69,7 @@ public class CoinIncreaseSceneController : MonoBehaviour
     IEnumerator spawnLoop()
     {
         // One coin spawns per frame, so the number of frames equals the number of coins.
-        int len = (int)_increaseCoinValue / coinMultiplier;
+        int len = _increaseCoinValue / coinMultiplier;
 
         for (int i = 0; i < len; i++)
         {
@@ -83,7 +83,7 @@ public class CoinIncreaseSceneController : MonoBehaviour
 
     void spawnCoin()
     {
-        var coin = (Image)Instantiate(coin_img);
+        var coin = Instantiate(coin_img);
         coin.transform.SetParent(canvas.transform);
 
         coin.rectTransform.anchoredPosition = new Vector2(-568.0f, -320.0f);

@@ -26,8 +26,7 @@ public class CoinModel : MonoBehaviour {
 
         var next = current - value;
         useTween = DOTween.To(x => {
-            int intValue = Mathf.CeilToInt(x);
-            PlayerPrefs.SetInt("coin", intValue);
+            PlayerPrefs.SetInt("coin", Mathf.CeilToInt(x));
         }, current, next, 0.5f).SetEase(Ease.Linear).OnComplete(() => {
             PlayerPrefs.Save();
         });

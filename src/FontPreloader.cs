@@ -42,11 +42,11 @@ public class FontPreloader: MonoBehaviour {
     /// a single frame.
     /// </summary>
     public void preloadAsync(Text text, string glyphs) {
-        base.StartCoroutine(preloadFontGlyphsLoop(glyphs, text.font, text.fontSize, text.fontStyle));
+        StartCoroutine(preloadFontGlyphsLoop(glyphs, text.font, text.fontSize, text.fontStyle));
     }
 
     public void preloadAsync(PreloadFontInfo info, string glyphs) {
-        base.StartCoroutine(preloadFontGlyphsLoop(glyphs, info.font, info.fontSize, info.fontStyle));
+        StartCoroutine(preloadFontGlyphsLoop(glyphs, info.font, info.fontSize, info.fontStyle));
     }
 
     /// <summary>

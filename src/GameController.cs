@@ -283,8 +283,7 @@ public class GameController : MonoBehaviour
 		Crashlytics.Log("GameController.onStageClear");
 		onGameFinished();
 		_gameClearedAt = System.DateTime.Now;
-		int progress = player.getProgress();
-		stage.lightUpBricks(progress);
+		stage.lightUpBricks(player.getProgress());
 
 		mainCamera.transform.DOLocalRotate(new Vector3(-20, 0),1).SetEase(Ease.OutSine);
 
@@ -424,8 +423,7 @@ public class GameController : MonoBehaviour
 		musicController.stop();
 
 		coinCanvas.canOpenStore = true;
-		int receive_quantity = pickedCoinCount;
-		Tracker.logReceiveCoin(receive_quantity, "ゲーム中に拾った");
+		Tracker.logReceiveCoin(pickedCoinCount, "ゲーム中に拾った");
 	}
 
 	/// <summary>

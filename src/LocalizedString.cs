@@ -127,10 +127,10 @@ public class LocalizedString : MonoBehaviour
 
     private static SystemLanguage getSystemLanguageWithFix()
     {
-        var l = Application.systemLanguage;
+        var language = Application.systemLanguage;
 
         if (Application.platform == RuntimePlatform.IPhonePlayer &&
-            l == SystemLanguage.Chinese)
+            language == SystemLanguage.Chinese)
         {
             // このままだと Chinese が返ってきてしまう端末がある。その場合は language コードから取得する
             // iPod touch 第5世代 で確認済み。iPhone は未確認
@@ -148,7 +148,7 @@ public class LocalizedString : MonoBehaviour
         }
         else
         {
-            return l;
+            return language;
         }
     }
 }

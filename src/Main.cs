@@ -93,8 +93,7 @@ public class Main : MonoBehaviour {
 				Debug.LogWarning ( "StageStatics の取得に失敗しました" );
 				return;
 			}
-			var stat = t.Result;
-			stageStatics = stat;
+			stageStatics = t.Result;
 		});
 	}
 

@@ -52,7 +52,7 @@ public class MedalAchievedSceneController : MonoBehaviour {
 
 		} else {
 			// A platina medal shows the "all perfect" text in place of a time.
-			time_txt.text = Zalnerio.Utils.createTimeString (_time, 64);
+			time_txt.text = Zalnerio.Utils.createTimeString (_time, Zalnerio.Utils.Format.GAME);
 		}
 		medal_iv.sprite = sprites.getSpriteForMedal (_medal);
 

@@ -100,7 +100,7 @@ public class NoLifeSceneController : MonoBehaviour {
 	 */
     void showLifeIndicator () {
         life_txt.text = LifeModel.getCurrentValue ().ToString ();
-        Sequence callback = DOTween.Sequence ()
+        DOTween.Sequence ()
             .Append (showWindow (lifeIndicator_window))
             .AppendInterval (0.2f)
             .AppendCallback (() => { StartCoroutine (increaseLifeAnimationLoop ()); })
@@ -200,7 +200,7 @@ public class NoLifeSceneController : MonoBehaviour {
         if (!result) {
             DialogSceneController.showWithLocalize (null, "NO_MORE_COIN", new DialogAction ("OK", openHowToGetCoinWindow));
         } else {
-            var callback = DOTween.Sequence ().Append (hideWindow (noLife_window))
+            DOTween.Sequence ().Append (hideWindow (noLife_window))
                 .AppendCallback (() => {
                     showLifeIndicator ();
                 });

@@ -15,8 +15,7 @@ public class PlayAdSceneController : MonoBehaviour {
 
     void Start () {
         Crashlytics.Log ("PlayAdSceneController.Start");
-        string guidString = Guid.NewGuid ().ToString ("N");
-        gameObject.name = guidString;
+        gameObject.name = Guid.NewGuid ().ToString ("N");
         AppLovin.SetUnityAdListener (gameObject.name);
         AppLovin.ShowRewardedInterstitial ();
     }

@@ -186,8 +186,7 @@ public class Player : MonoBehaviour {
 			return null;
 		}
 		var positionX = calculatePositionX ();
-		float positionXDividedByBaseSpacing = positionX / Stage.baseSpacing;
-		int position = Mathf.FloorToInt ( positionXDividedByBaseSpacing );
+		int position = Mathf.FloorToInt ( positionX / Stage.baseSpacing );
 		if ( musicController.checkIfNearEndOfBeat ( 0.3f )) {
 			position++;
 		}
@@ -200,8 +199,7 @@ public class Player : MonoBehaviour {
 			return null;
 		}
 		int currentBrickPosX = currentBrick.posX;
-		var nextBrick = stage.getBrickAt ( _currentLineNumber, currentBrickPosX + offset );
-		return nextBrick;
+		return stage.getBrickAt ( _currentLineNumber, currentBrickPosX + offset );
 	}
 
 	bool checkNextBrickIsWall() {
@@ -327,7 +325,7 @@ public class Player : MonoBehaviour {
 		sq.Join ( spotlight_gfx.transform.DOScaleX ( 5f, 0.25f ) );
 		particleGround.SetActive ( true );
 		particleGround.transform.localScale = Vector3.zero;
-		sq.Join ( (particleGround.transform).DOScale ( new Vector3 ( 3f, 0, 3f ), 0.25f ));
+		sq.Join ( particleGround.transform.DOScale ( new Vector3 ( 3f, 0, 3f ), 0.25f ));
 		miss_particle.gameObject.SetActive ( true );
 		miss_particle.Play();
 		graphic.SetActive ( false );

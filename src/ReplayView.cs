@@ -221,8 +221,7 @@ public class ReplayView : MonoBehaviour {
 
 	public int getAndroidAPIVersion() {
 		AndroidJavaClass version = new AndroidJavaClass("android.os.Build$VERSION"); 
-		int apiLevel = version.GetStatic<int>("SDK_INT");
-		return apiLevel;
+		return version.GetStatic<int>("SDK_INT");
 	}
 
 	bool checkWriteExternalStorageGranted() {

@@ -48,7 +48,7 @@ public class SettingsCanvas : MonoBehaviour {
 	void onOKButtonTap() {
 		// The slider value is floored, so 12.9 becomes 12 ms; a negative slider value would wrap
 		// when cast to uint.
-		int latency = (int)Mathf.FloorToInt(latency_slider.value);
+		int latency = Mathf.FloorToInt(latency_slider.value);
 		MusicController.deviceLatency = (uint)latency;
 
 		UserDefaults.setJumpSoundEnabled(jumpSound_toggle.isOn);

@@ -25,8 +25,7 @@ public class Stage : MonoBehaviour {
 			return null;
 		}
 		
-		string text = textAsset.text;
-		return text.Split('\n');
+		return textAsset.text.Split('\n');
 	}
 	
 	void Awake() {

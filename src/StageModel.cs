@@ -9,7 +9,7 @@ public class StageModel {
 	public int retryCount = 0;
 	public int progressBrickPosition = 0;
 	public int progressBrickLine = 0;
-	public Medal achievedMedal = 0;
+	public Medal achievedMedal = Medal.NONE;
 
 	/// <summary>
 	/// Returns the existing model if present. A new one is saved at once.

@@ -44,8 +44,7 @@ public class TimeAttackIndex : MonoBehaviour {
 			int min = int.Parse (values [0]);
 			int sec = int.Parse (values [1]);
 			int fragmentSec = int.Parse (values [2]) * 10;
-			var timeSpan = new TimeSpan (0, 0, min, sec, fragmentSec);
-			medalIndexes [i] = timeSpan;
+			medalIndexes [i] = new TimeSpan (0, 0, min, sec, fragmentSec);
 		}
 		// Bufferにおいておく
 		indexCaches[stageId-1] = medalIndexes;
