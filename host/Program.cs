@@ -72,9 +72,9 @@ public static class Program {
 						Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", "\\n"));
 					}
 				}
-				foreach (var button in root.GetComponentsInChildren<Selectable>()) {
-					if ((button is Button || button is Toggle) && seen(button)) {
-						Console.WriteLine("  [" + button.name + "]" + (button.interactable ? "" : " (disabled)"));
+				foreach (var control in root.GetComponentsInChildren<Selectable>()) {
+					if ((control is Button || control is Toggle) && seen(control)) {
+						Console.WriteLine("  [" + control.name + "]" + (control.interactable ? "" : " (disabled)"));
 					}
 				}
 			}

@@ -7,10 +7,10 @@ namespace DG.Tweening {
 	public static class ShortcutExtensions {
 		static readonly System.Random rng = new System.Random(1);
 
-		static float L(float a, float b, float p) => Tween.Lerp(a, b, p);
-		static Vector3 L(Vector3 a, Vector3 b, float p) => new Vector3(L(a.x, b.x, p), L(a.y, b.y, p), L(a.z, b.z, p));
-		static Vector2 L(Vector2 a, Vector2 b, float p) => new Vector2(L(a.x, b.x, p), L(a.y, b.y, p));
-		static Color L(Color a, Color b, float p) => new Color(L(a.r, b.r, p), L(a.g, b.g, p), L(a.b, b.b, p), L(a.a, b.a, p));
+		static float Lerp(float a, float b, float p) => Tween.Lerp(a, b, p);
+		static Vector3 Lerp(Vector3 a, Vector3 b, float p) => new Vector3(Lerp(a.x, b.x, p), Lerp(a.y, b.y, p), Lerp(a.z, b.z, p));
+		static Vector2 Lerp(Vector2 a, Vector2 b, float p) => new Vector2(Lerp(a.x, b.x, p), Lerp(a.y, b.y, p));
+		static Color Lerp(Color a, Color b, float p) => new Color(Lerp(a.r, b.r, p), Lerp(a.g, b.g, p), Lerp(a.b, b.b, p), Lerp(a.a, b.a, p));
 		static Tweener Make(UnityEngine.Object target, float duration, Func<Action<float>> setup) => new Tweener(target, duration, setup);
 
 		// Punch/shake offset factor at progress p: n steps back and forth that shrink and end at 0.
@@ -28,25 +28,25 @@ namespace DG.Tweening {
 		// Transform
 
 		public static Tweener DOScale(this Transform t, Vector3 endValue, float duration)
-			=> Make(t, duration, () => { var s = t.localScale; return p => t.localScale = L(s, endValue, p); });
+			=> Make(t, duration, () => { var s = t.localScale; return p => t.localScale = Lerp(s, endValue, p); });
 
 		public static Tweener DOScale(this Transform t, float endValue, float duration)
 			=> t.DOScale(new Vector3(endValue, endValue, endValue), duration);
 
 		public static Tweener DOScaleX(this Transform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.localScale.x; return p => { var v = t.localScale; v.x = L(s, endValue, p); t.localScale = v; }; });
+			=> Make(t, duration, () => { float s = t.localScale.x; return p => { var v = t.localScale; v.x = Lerp(s, endValue, p); t.localScale = v; }; });
 
 		public static Tweener DOScaleY(this Transform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.localScale.y; return p => { var v = t.localScale; v.y = L(s, endValue, p); t.localScale = v; }; });
+			=> Make(t, duration, () => { float s = t.localScale.y; return p => { var v = t.localScale; v.y = Lerp(s, endValue, p); t.localScale = v; }; });
 
 		public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.localPosition.x; return p => { var v = t.localPosition; v.x = L(s, endValue, p); t.localPosition = v; }; });
+			=> Make(t, duration, () => { float s = t.localPosition.x; return p => { var v = t.localPosition; v.x = Lerp(s, endValue, p); t.localPosition = v; }; });
 
 		public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.localPosition.y; return p => { var v = t.localPosition; v.y = L(s, endValue, p); t.localPosition = v; }; });
+			=> Make(t, duration, () => { float s = t.localPosition.y; return p => { var v = t.localPosition; v.y = Lerp(s, endValue, p); t.localPosition = v; }; });
 
 		public static Tweener DOLocalMoveZ(this Transform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.localPosition.z; return p => { var v = t.localPosition; v.z = L(s, endValue, p); t.localPosition = v; }; });
+			=> Make(t, duration, () => { float s = t.localPosition.z; return p => { var v = t.localPosition; v.z = Lerp(s, endValue, p); t.localPosition = v; }; });
 
 		// Moves to endValue with jumpPower of height added as numJumps parabolas. As in DOTween it is a
 		// sequence with the transform as target and the default ease (OutQuad).
@@ -56,7 +56,7 @@ namespace DG.Tweening {
 				var s = t.localPosition;
 				return p => {
 					float q = p * numJumps, f = q - (float)Math.Floor(q);
-					var v = L(s, endValue, p);
+					var v = Lerp(s, endValue, p);
 					v.y += jumpPower * 4 * f * (1 - f);
 					if (snapping) v = new Vector3((float)Math.Round(v.x), (float)Math.Round(v.y), (float)Math.Round(v.z));
 					t.localPosition = v;
@@ -83,7 +83,7 @@ namespace DG.Tweening {
 			return p => {
 				Quaternion q;
 				if (mode == RotateMode.LocalAxisAdd) q = q0 * Quaternion.Euler(endValue.x * p, endValue.y * p, endValue.z * p);
-				else q = Quaternion.Euler(p == 1 ? endValue : L(s, e, p));
+				else q = Quaternion.Euler(p == 1 ? endValue : Lerp(s, e, p));
 				if (local) t.localRotation = q; else t.rotation = q;
 			};
 		});
@@ -116,13 +116,13 @@ namespace DG.Tweening {
 		// RectTransform
 
 		public static Tweener DOAnchorPos(this RectTransform t, Vector2 endValue, float duration)
-			=> Make(t, duration, () => { var s = t.anchoredPosition; return p => t.anchoredPosition = L(s, endValue, p); });
+			=> Make(t, duration, () => { var s = t.anchoredPosition; return p => t.anchoredPosition = Lerp(s, endValue, p); });
 
 		public static Tweener DOAnchorPosX(this RectTransform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.anchoredPosition.x; return p => { var v = t.anchoredPosition; v.x = L(s, endValue, p); t.anchoredPosition = v; }; });
+			=> Make(t, duration, () => { float s = t.anchoredPosition.x; return p => { var v = t.anchoredPosition; v.x = Lerp(s, endValue, p); t.anchoredPosition = v; }; });
 
 		public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration)
-			=> Make(t, duration, () => { float s = t.anchoredPosition.y; return p => { var v = t.anchoredPosition; v.y = L(s, endValue, p); t.anchoredPosition = v; }; });
+			=> Make(t, duration, () => { float s = t.anchoredPosition.y; return p => { var v = t.anchoredPosition; v.y = Lerp(s, endValue, p); t.anchoredPosition = v; }; });
 
 		// Bounces the anchored position by punch and back to where it started.
 		public static Tweener DOPunchAnchorPos(this RectTransform t, Vector2 punch, float duration, int vibrato = 10, float elasticity = 1, bool snapping = false) {
@@ -141,24 +141,24 @@ namespace DG.Tweening {
 
 		// Only the alpha changes; the colour is read each frame so a DOColor can run alongside.
 		public static Tweener DOFade(this Graphic g, float endValue, float duration)
-			=> Make(g, duration, () => { float s = g.color.a; return p => { var c = g.color; c.a = L(s, endValue, p); g.color = c; }; });
+			=> Make(g, duration, () => { float s = g.color.a; return p => { var c = g.color; c.a = Lerp(s, endValue, p); g.color = c; }; });
 
 		public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration)
-			=> Make(r, duration, () => { float s = r.color.a; return p => { var c = r.color; c.a = L(s, endValue, p); r.color = c; }; });
+			=> Make(r, duration, () => { float s = r.color.a; return p => { var c = r.color; c.a = Lerp(s, endValue, p); r.color = c; }; });
 
 		public static Tweener DOFade(this CanvasGroup g, float endValue, float duration)
-			=> Make(g, duration, () => { float s = g.alpha; return p => g.alpha = L(s, endValue, p); });
+			=> Make(g, duration, () => { float s = g.alpha; return p => g.alpha = Lerp(s, endValue, p); });
 
 		public static Tweener DOColor(this Graphic g, Color endValue, float duration)
-			=> Make(g, duration, () => { var s = g.color; return p => g.color = L(s, endValue, p); });
+			=> Make(g, duration, () => { var s = g.color; return p => g.color = Lerp(s, endValue, p); });
 
 		// The end value is clamped to 0..1, as in DOTween.
 		public static Tweener DOFillAmount(this Image image, float endValue, float duration) {
 			endValue = Math.Max(0, Math.Min(1, endValue));
-			return Make(image, duration, () => { float s = image.fillAmount; return p => image.fillAmount = L(s, endValue, p); });
+			return Make(image, duration, () => { float s = image.fillAmount; return p => image.fillAmount = Lerp(s, endValue, p); });
 		}
 
 		public static Tweener DOFloat(this Material m, float endValue, string property, float duration)
-			=> Make(m, duration, () => { float s = m.GetFloat(property); return p => m.SetFloat(property, L(s, endValue, p)); });
+			=> Make(m, duration, () => { float s = m.GetFloat(property); return p => m.SetFloat(property, Lerp(s, endValue, p)); });
 	}
 }

@@ -89,11 +89,11 @@ public static class ParseExtensions {
 }
 
 public class ParseObject {
-	internal Store.State s;
+	internal Store.State state;
 
-	protected ParseObject() { s = new Store.State { className = Store.ClassNameOf(GetType()) }; }
+	protected ParseObject() { state = new Store.State { className = Store.ClassNameOf(GetType()) }; }
 
-	public ParseObject(string className) { s = new Store.State { className = className }; }
+	public ParseObject(string className) { state = new Store.State { className = className }; }
 
 	public static ParseObject Create(string className) {
 		return Store.Materialise(new Store.State { className = className });
@@ -110,22 +110,22 @@ public class ParseObject {
 		return Task.CompletedTask;
 	}
 
-	public string ClassName { get { return s.className; } }
-	public string ObjectId { get { return s.objectId; } }
-	public DateTime? UpdatedAt { get { return s.updatedAt; } }
+	public string ClassName { get { return state.className; } }
+	public string ObjectId { get { return state.objectId; } }
+	public DateTime? UpdatedAt { get { return state.updatedAt; } }
 
 	public object this[string key] {
 		set {
-			s.values[key] = value;
-			s.dirty.Add(key);
+			state.values[key] = value;
+			state.dirty.Add(key);
 		}
 	}
 
-	public bool ContainsKey(string key) { return s.values.ContainsKey(key); }
+	public bool ContainsKey(string key) { return state.values.ContainsKey(key); }
 
 	public T Get<T>(string key) {
 		object v;
-		if (!s.values.TryGetValue(key, out v)) throw new KeyNotFoundException("Key " + key + " not found in " + s.className);
+		if (!state.values.TryGetValue(key, out v)) throw new KeyNotFoundException("Key " + key + " not found in " + state.className);
 		return (T)Store.To(v, typeof(T));
 	}
 
@@ -141,7 +141,7 @@ public class ParseObject {
 	// Default when missing or not convertible, as Parse's TryGetValue.
 	internal T Read<T>(string field) {
 		object v;
-		if (!s.values.TryGetValue(field, out v)) return default(T);
+		if (!state.values.TryGetValue(field, out v)) return default(T);
 		try {
 			return (T)Store.To(v, typeof(T));
 		} catch (InvalidCastException) {
@@ -386,7 +386,7 @@ internal static class Store {
 	// Instances are made when asked for, so a subclass registered after the file was read still applies.
 	internal static ParseObject Materialise(State s) {
 		var o = (ParseObject)Activator.CreateInstance(TypeFor(s.className), true);
-		o.s = s;
+		o.state = s;
 		return o;
 	}
 
@@ -424,7 +424,7 @@ internal static class Store {
 			currentUser = r == null ? null : (ParseUser)Materialise(StateOf(r));
 		} else if (!TypeFor("_User").IsInstanceOfType(currentUser)) {
 			// Signed in before its subclass was registered: the same data under the registered type.
-			currentUser = (ParseUser)Materialise(currentUser.s);
+			currentUser = (ParseUser)Materialise(currentUser.state);
 		}
 		return currentUser;
 	}
@@ -448,7 +448,7 @@ internal static class Store {
 	internal static void Save(ParseObject o) {
 		Load();
 		o.OnSaving();
-		var s = o.s;
+		var s = o.state;
 		var now = DateTime.UtcNow;
 		var r = Find(s.objectId);
 		if (r == null) {
@@ -461,7 +461,7 @@ internal static class Store {
 		s.updatedAt = now;
 		foreach (var key in s.dirty.ToList()) r.fields[key] = Encode(s.values[key]);
 		s.dirty.Clear();
-		if (currentInstallation != null && currentInstallation.s == s) currentInstallationId = s.objectId;
+		if (currentInstallation != null && currentInstallation.state == s) currentInstallationId = s.objectId;
 		Write();
 	}
 
@@ -618,7 +618,7 @@ internal static class Store {
 		if (under != null) return To(v, under);
 		var po = v as ParseObject;
 		if (po != null && typeof(ParseObject).IsAssignableFrom(t)) {
-			var m = Materialise(po.s);
+			var m = Materialise(po.state);
 			if (t.IsInstanceOfType(m)) return m;
 		}
 		if (v is IConvertible && !(v is string && t != typeof(string))) {

@@ -108,7 +108,7 @@ namespace UnityEngine {
 		static string storePath;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); } }
-		static Store S {
+		static Store Current {
 			get {
 				var path = FilePath;
 				if (store != null && path == storePath) return store;
@@ -121,12 +121,12 @@ namespace UnityEngine {
 			}
 		}
 
-		public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out var v) ? v : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out var v) ? v : defaultValue; }
-		public static void SetInt(string key, int value) { DeleteKey(key); S.ints[key] = value; }
-		public static void SetString(string key, string value) { DeleteKey(key); S.strings[key] = value; }
-		public static void DeleteKey(string key) { S.ints.Remove(key); S.strings.Remove(key); }
-		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(S, json)); }
+		public static int GetInt(string key, int defaultValue = 0) { return Current.ints.TryGetValue(key, out var v) ? v : defaultValue; }
+		public static string GetString(string key, string defaultValue = "") { return Current.strings.TryGetValue(key, out var v) ? v : defaultValue; }
+		public static void SetInt(string key, int value) { DeleteKey(key); Current.ints[key] = value; }
+		public static void SetString(string key, string value) { DeleteKey(key); Current.strings[key] = value; }
+		public static void DeleteKey(string key) { Current.ints.Remove(key); Current.strings.Remove(key); }
+		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Current, json)); }
 	}
 
 	// One line a message on standard output, with the level: "[Log] text", "[Warning] ...", "[Error] ...", "[Exception] ...".

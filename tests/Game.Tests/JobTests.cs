@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -12,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests {
 	/// <summary>
-	/// One test a job (shared/JOBS.md), each through the built host as a player drives it.
+	/// One test for each part of play, each through the built host as a player drives it.
 	/// </summary>
 	public abstract class JobTests {
 		// Commands and lists of commands, in order.

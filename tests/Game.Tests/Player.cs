@@ -46,7 +46,7 @@ namespace Game.Tests {
 		}
 
 		/// <summary>
-		/// From the splash to a stage's game scene, signed up without Facebook on a first start.
+		/// From the splash to the title, signed up without Facebook on a first start.
 		/// </summary>
 		public static readonly string[] toTitle = { "wait 1", "click notYet_btn", "wait 1" };
 
